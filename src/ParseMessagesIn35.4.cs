@@ -1,10 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using np.Utilities;
-using np.Utilities.nARC;
 using System.Messaging;
-using TP_WS;
 using System.Net.NetworkInformation;
 using log4net;
 using System.Configuration;

@@ -312,7 +312,7 @@ namespace TP_DCL_Application
                 }
                 Array.Copy(udpIn, 0, localUDPIn, 0, 4);
                 Array.Copy(udpIn, recordStart, localUDPIn, 4, recordSize);
-                ushort calcXOR = XorStrings(localUDPIn);
+                ushort calcXOR = XorStrings(localUDPIn, 0);
                 localUDPIn[30] = CommonFunctions.ToBitArray(calcXOR);
                 localUDPIn[31] = udpIn[udpIn.Length - 1];
                 logLine = null;

@@ -20,7 +20,7 @@ using System.Security.Cryptography;
 
 namespace TP_DCL_Application
 {
-    public partial class ParseMessagesIn35 : IDisposable
+    public partial class ParseMessagesIn35 : ParseMessagesBase, IDisposable
     {
         /// <summary>
         /// Hex dump of the current packet, two uppercase hex digits and a space per byte, rebuilt
@@ -35,17 +35,14 @@ namespace TP_DCL_Application
         /// value finds the entry; Add throws on a duplicate key, which would make the constructor
         /// fail.
         /// </summary>
-        private Hashtable messageCharacters = new Hashtable();
         /// <summary>
         /// One bit string per packet byte, in packet order. All byte offsets in the parsers index
         /// into this array.
         /// </summary>
         public String[] udpIn;
         Dictionary<string, string> dDTCCodes = new Dictionary<string, string>();
-        Dictionary<string, string> dFlashParameters = new Dictionary<string, string>();
         string remoteIP;
         string protocolName;
-        ILog log;
         //set bool value to identify ack or response
         private bool isAckOrResponse = false;
         private bool isIPUpdate = false;
@@ -661,7 +658,7 @@ namespace TP_DCL_Application
                                         else if (ipCmd.Equals('%'))
                                         {
 
-                                            returnString = ParseSendAllSpeed(ipCmd);
+                                            returnString = ParseSendAllSpeed(udpIn, ipCmd, false, log);
 
                                             isAckOrResponse = false;
                                         }

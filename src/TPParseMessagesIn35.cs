@@ -1,6 +1,5 @@
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System;
-using Utilities;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
@@ -18,20 +17,17 @@ namespace TP_DCL_Application
     /// the queue through CommonFunctions.LogMessageInQueue_TP. An instance keeps the state of the
     /// packet it is working on, so one instance should parse one packet at a time.
     /// </summary>
-    public class TPParseMessagesIn35 : IDisposable
+    public class TPParseMessagesIn35 : ParseMessagesBase, IDisposable
     {
         #region Private Members
         private string ImageHex;
-        private Hashtable messageCharacters = new Hashtable();
         private byte[] dataInPacket;
         private IPEndPoint epSender;
         private Hashtable IOProperties = new Hashtable();
         private long sequenceNo;
         private Dictionary<string, string> dDTCCodes = new Dictionary<string, string>();
-        private Dictionary<string, string> dFlashParameters = new Dictionary<string, string>();
         private string remoteIP;
         private string protocolName;
-        private log4net.ILog log;
         private bool isAckOrResponse = false;
         private MessagePriority deviceMessagePriority = System.Messaging.MessagePriority.Low;
         private bool isIPUpdate = false;
@@ -935,10 +931,6 @@ namespace TP_DCL_Application
         }
 
 
-        private string GetMobileNoForCommandByte7(string deviceDigit1, string deviceDigit2, string deviceDigit3, string deviceDigit4, string deviceDigit5, string deviceDigit6, string deviceDigit7, string deviceDigit8, string deviceDigit9, string deviceDigit10, string deviceDigit11, string deviceDigit12, string deviceDigit13, string deviceDigit14, string deviceDigit15, string deviceDigit16, string deviceDigit17, string deviceDigit18, string deviceDigit19, string deviceDigit20)
-        {
-            return Encoding.ASCII.GetString(new byte[] { Convert.ToByte(deviceDigit1, 2), Convert.ToByte(deviceDigit2, 2), Convert.ToByte(deviceDigit3, 2), Convert.ToByte(deviceDigit4, 2), Convert.ToByte(deviceDigit5, 2), Convert.ToByte(deviceDigit6, 2), Convert.ToByte(deviceDigit7, 2), Convert.ToByte(deviceDigit8, 2), Convert.ToByte(deviceDigit9, 2), Convert.ToByte(deviceDigit10, 2), Convert.ToByte(deviceDigit11, 2), Convert.ToByte(deviceDigit12, 2), Convert.ToByte(deviceDigit13, 2), Convert.ToByte(deviceDigit14, 2), Convert.ToByte(deviceDigit15, 2), Convert.ToByte(deviceDigit16, 2), Convert.ToByte(deviceDigit17, 2), Convert.ToByte(deviceDigit18, 2), Convert.ToByte(deviceDigit19, 2), Convert.ToByte(deviceDigit20, 2) });
-        }
 
         /// <summary>
         /// Builds the text for a packet that could not be parsed. It contains the hex dump, the
@@ -1028,12 +1020,28 @@ namespace TP_DCL_Application
             return Convert.ToInt32(Encoding.ASCII.GetString(new byte[] { Convert.ToByte(portValues[0], 2), Convert.ToByte(portValues[1], 2), Convert.ToByte(portValues[2], 2), Convert.ToByte(portValues[3], 2) }), 16);
         }
 
+    }
+
+    /// <summary>
+    /// Members that ParseMessagesIn35 and TPParseMessagesIn35 share, with the fields they read.
+    /// </summary>
+    public abstract class ParseMessagesBase
+    {
+        protected Hashtable messageCharacters = new Hashtable();
+        protected Dictionary<string, string> dFlashParameters = new Dictionary<string, string>();
+        protected log4net.ILog log;
+
+        protected string GetMobileNoForCommandByte7(string deviceDigit1, string deviceDigit2, string deviceDigit3, string deviceDigit4, string deviceDigit5, string deviceDigit6, string deviceDigit7, string deviceDigit8, string deviceDigit9, string deviceDigit10, string deviceDigit11, string deviceDigit12, string deviceDigit13, string deviceDigit14, string deviceDigit15, string deviceDigit16, string deviceDigit17, string deviceDigit18, string deviceDigit19, string deviceDigit20)
+        {
+            return Encoding.ASCII.GetString(new byte[] { Convert.ToByte(deviceDigit1, 2), Convert.ToByte(deviceDigit2, 2), Convert.ToByte(deviceDigit3, 2), Convert.ToByte(deviceDigit4, 2), Convert.ToByte(deviceDigit5, 2), Convert.ToByte(deviceDigit6, 2), Convert.ToByte(deviceDigit7, 2), Convert.ToByte(deviceDigit8, 2), Convert.ToByte(deviceDigit9, 2), Convert.ToByte(deviceDigit10, 2), Convert.ToByte(deviceDigit11, 2), Convert.ToByte(deviceDigit12, 2), Convert.ToByte(deviceDigit13, 2), Convert.ToByte(deviceDigit14, 2), Convert.ToByte(deviceDigit15, 2), Convert.ToByte(deviceDigit16, 2), Convert.ToByte(deviceDigit17, 2), Convert.ToByte(deviceDigit18, 2), Convert.ToByte(deviceDigit19, 2), Convert.ToByte(deviceDigit20, 2) });
+        }
+
         /// <summary>
         /// Packs the date into 16 bits across two bytes: 5 bits of day, then 4 bits of month, then
         /// 7 bits of years after 2000. Example: 15 June 2024 is 01111 0110 0011000, which is bytes
         /// 0x7B 0x18.
         /// </summary>
-        private string GetGeozoneDateTime(string hour, string minutes, string seconds, string datePart1, string datePart2)
+        protected string GetGeozoneDateTime(string hour, string minutes, string seconds, string datePart1, string datePart2)
         {
             StringBuilder date = new StringBuilder();
             try
@@ -1094,7 +1102,7 @@ namespace TP_DCL_Application
         /// Same bit layout and acceptance window as GetGeozoneDateTime, with logging added. A
         /// missing DateFormat setting throws inside the try block and gives the current time.
         /// </summary>
-        private string GetOriginDateTime(string hour, string minutes, string seconds, string datePart1, string datePart2)
+        protected string GetOriginDateTime(string hour, string minutes, string seconds, string datePart1, string datePart2)
         {
             StringBuilder date = new StringBuilder();
             try
@@ -1155,7 +1163,7 @@ namespace TP_DCL_Application
         /// Maps a code from 1 to 24 to a number of seconds in half-hour steps: code n gives 1800 ×
         /// n, so 3 gives "5400". A code of 0 or above 24 throws IndexOutOfRangeException.
         /// </summary>
-        private string GetRptInterval(uint reportingInterval)
+        protected string GetRptInterval(uint reportingInterval)
         {
             int[] sampling = new int[24];
             sampling[0] = Convert.ToInt32(1800);
@@ -1190,7 +1198,7 @@ namespace TP_DCL_Application
         /// combination that is not in the table throws KeyNotFoundException. A type outside 1 to 4
         /// returns an empty string.
         /// </summary>
-        private string GetFlashParameters(uint type, int value)
+        protected string GetFlashParameters(uint type, int value)
         {
             string paramName = string.Empty;
             switch (type)
@@ -1211,7 +1219,7 @@ namespace TP_DCL_Application
             return paramName;
         }
 
-        private string GetEngineParameterName(int value)
+        protected string GetEngineParameterName(int value)
         {
             switch (value)
             {
@@ -1240,7 +1248,7 @@ namespace TP_DCL_Application
 
         #endregion
 
-        private string GetMobileNoForCommandByte7(string deviceDigit1, string deviceDigit2, string deviceDigit3, string deviceDigit4, string deviceDigit5, string deviceDigit6, string deviceDigit7, string deviceDigit8, string deviceDigit9, string deviceDigit10, string deviceDigit11, string deviceDigit12)
+        protected string GetMobileNoForCommandByte7(string deviceDigit1, string deviceDigit2, string deviceDigit3, string deviceDigit4, string deviceDigit5, string deviceDigit6, string deviceDigit7, string deviceDigit8, string deviceDigit9, string deviceDigit10, string deviceDigit11, string deviceDigit12)
         {
             return Encoding.ASCII.GetString(new byte[] { Convert.ToByte(deviceDigit1, 2), Convert.ToByte(deviceDigit2, 2), Convert.ToByte(deviceDigit3, 2), Convert.ToByte(deviceDigit4, 2), Convert.ToByte(deviceDigit5, 2), Convert.ToByte(deviceDigit6, 2), Convert.ToByte(deviceDigit7, 2), Convert.ToByte(deviceDigit8, 2), Convert.ToByte(deviceDigit9, 2), Convert.ToByte(deviceDigit10, 2), Convert.ToByte(deviceDigit11, 2), Convert.ToByte(deviceDigit12, 2) });
         }
@@ -1249,7 +1257,7 @@ namespace TP_DCL_Application
         /// Each date byte holds a single value, not a packed one: datePart1 is the month, datePart2
         /// is the day, and datePart3 is the years after 2000. There is no age window here.
         /// </summary>
-        private string GetOriginDateTimeSMS(string hour, string minutes, string seconds, string datePart1, string datePart2, string datePart3)
+        protected string GetOriginDateTimeSMS(string hour, string minutes, string seconds, string datePart1, string datePart2, string datePart3)
         {
             StringBuilder date = new StringBuilder();
             try
