@@ -103,7 +103,7 @@ namespace TP_DCL_Application
             StringBuilder logFormat = new StringBuilder();
 
             logFormat.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
-            logFormat.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
+            logFormat.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]) + ", ");
             logFormat.Append("origTime:" + GetOriginDateTime(udpIn[18], udpIn[19], udpIn[20], udpIn[22], udpIn[21]) + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
             logFormat.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + protocolName + ", commMode:" + System.Configuration.ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
             logFormat.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:");

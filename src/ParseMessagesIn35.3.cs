@@ -135,7 +135,7 @@ namespace TP_DCL_Application
             dataToSend.Append(";Call Status=" + callStatus);
             dataToSend.Append(";");
           
-            dataToSend = dataToSend.Replace("origTime:", "origTime:" + GetOriginDateTime(udpIn[i + 1], udpIn[i + 2], udpIn[i + 3], udpIn[i + 5], udpIn[i + 4]) ?? "");
+            dataToSend = dataToSend.Replace("origTime:", "origTime:" + GetOriginDateTime(udpIn[i], udpIn[i + 1], udpIn[i + 2], udpIn[i + 4], udpIn[i + 3]) ?? "");
 
             log.Info((isCombined ? "--" : "") + "MSG_IN : " + dataToSend.ToString());
 
@@ -157,7 +157,7 @@ namespace TP_DCL_Application
 
             dataToSend.Append("Default Dial Number=");
             
-            int i = 4;
+            int i = 5;
            
             while (i < udpIn.Length && System.Text.Encoding.ASCII.GetString(new[] { Convert.ToByte(udpIn[i], 2) }) != "|")
             {

@@ -326,9 +326,7 @@ namespace TP_DCL_Application
                 }
                 else if (cmd.Equals('S') || cmd.Equals('D'))
                 {
-                    // The sensor number is rebuilt here from udpIn rather than from
-                    // dataPacketBitString.
-                    Int32 snsrNo = Convert.ToInt32(udpIn[19].Substring(3), 2) + 1;
+                    Int32 snsrNo = Convert.ToInt32(dataPacketBitString[19].Substring(3), 2) + 1;
                     if (snsrNo == (int)EnumStandardMessage.Immobilizer)
                     {
                         messageString.Append("Sensor Name= Vehicle Immobilized;");

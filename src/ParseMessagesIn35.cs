@@ -808,18 +808,18 @@ namespace TP_DCL_Application
 
             for (int cell = 1; cell <= count; cell++)
             {
-                syncblockData.Append("MCC:" + System.Convert.ToInt32(udpIn[5] + udpIn[iMCC]));
-                syncblockData.Append(";MNC:" + System.Convert.ToInt32(udpIn[6] + udpIn[7]));
-                syncblockData.Append(";LAC:" + System.Convert.ToInt32(udpIn[iMCC + 1] + udpIn[iMCC + 2]));
-                syncblockData.Append(";CellID:" + System.Convert.ToInt32(udpIn[iMCC + 3] + udpIn[iMCC + 4]));
+                syncblockData.Append("MCC:" + System.Convert.ToInt32(udpIn[5] + udpIn[iMCC], 2));
+                syncblockData.Append(";MNC:" + System.Convert.ToInt32(udpIn[6] + udpIn[7], 2));
+                syncblockData.Append(";LAC:" + System.Convert.ToInt32(udpIn[iMCC + 1] + udpIn[iMCC + 2], 2));
+                syncblockData.Append(";CellID:" + System.Convert.ToInt32(udpIn[iMCC + 3] + udpIn[iMCC + 4], 2));
                 // The signal strength of each cell is cut from character ranges of the bit strings
                 // in bytes 23 and 24. Cell 2 spans both bytes.
                 if (cell == 1)
-                    syncblockData.Append(";SS:" + System.Convert.ToInt32(udpIn[23].Substring(1, 5)));
+                    syncblockData.Append(";SS:" + System.Convert.ToInt32(udpIn[23].Substring(1, 5), 2));
                 else if (cell == 2)
-                    syncblockData.Append(";SS:" + System.Convert.ToInt32(udpIn[23].Substring(6, 2) + udpIn[24].Substring(2, 3)));
+                    syncblockData.Append(";SS:" + System.Convert.ToInt32(udpIn[23].Substring(6, 2) + udpIn[24].Substring(2, 3), 2));
                 else
-                    syncblockData.Append(";SS:" + System.Convert.ToInt32(udpIn[23].Substring(3, 5)));
+                    syncblockData.Append(";SS:" + System.Convert.ToInt32(udpIn[23].Substring(3, 5), 2));
 
                 syncblockData.Append("|");
 

@@ -4,6 +4,9 @@ using System.Linq;
 using System.Messaging;
 using System.Net;
 using log4net;
+using log4net.Appender;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
 
 namespace TP_DCL_Application.Tests
 {
@@ -16,21 +19,29 @@ namespace TP_DCL_Application.Tests
         /// <summary>A 32-byte standard frame: box id, command, position, today's device time.</summary>
         public static byte[] Standard(char cmd, int boxId = 1234, params int[] bytesAt)
         {
-            byte[] b = new byte[32];
+            DateTime now = DateTime.UtcNow;
+            int date = (now.Day << 11) | (now.Month << 7) | (now.Year - 2000);
+            int[] frame = { 5, 0x4E, 6, 0x61, 7, 0xBC, 8, 0x00, 9, 0xF8, 10, 0x8C, 11, 0x49, 12, 30, 13, 90, 14, 0x14, 15, 0x04,
+                25, now.Hour, 26, now.Minute, 27, now.Second, 28, date & 0xFF, 29, date >> 8 };
+            return Frame(32, cmd, boxId, frame.Concat(bytesAt).ToArray());
+        }
+
+        /// <summary>A standard frame of any length: '[', box id in bytes 1-3, command in byte 4,
+        /// the given (index, value) pairs, checksum and ']'.</summary>
+        public static byte[] Frame(int length, char cmd, int boxId, params int[] bytesAt)
+        {
+            byte[] b = new byte[length];
             b[0] = 0x5B;
             b[1] = (byte)boxId; b[2] = (byte)(boxId >> 8); b[3] = (byte)(boxId >> 16);
             b[4] = (byte)cmd;
-            int lat = 12345678, lon = 77123456;
-            b[5] = (byte)lat; b[6] = (byte)(lat >> 8); b[7] = (byte)(lat >> 16);
-            b[8] = (byte)(((lat >> 24) & 0x0F) | ((lon & 0x0F) << 4));
-            b[9] = (byte)(lon >> 4); b[10] = (byte)(lon >> 12); b[11] = (byte)(lon >> 20);
-            b[12] = 30; b[13] = 90; b[14] = 0x14; b[15] = 0x04;
-            DateTime now = DateTime.UtcNow;
-            b[25] = (byte)now.Hour; b[26] = (byte)now.Minute; b[27] = (byte)now.Second;
-            int date = (now.Day << 11) | (now.Month << 7) | (now.Year - 2000);
-            b[29] = (byte)(date >> 8); b[28] = (byte)date;
             for (int i = 0; i + 1 < bytesAt.Length; i += 2) b[bytesAt[i]] = (byte)bytesAt[i + 1];
             return Seal(b);
+        }
+
+        /// <summary>(index, value) pairs that write text into a frame from the given index.</summary>
+        public static int[] Text(int index, string text)
+        {
+            return text.SelectMany((c, i) => new[] { index + i, (int)c }).ToArray();
         }
 
         /// <summary>A long-id frame: six ASCII digits, the command in byte 7, then the payload.</summary>
@@ -52,6 +63,25 @@ namespace TP_DCL_Application.Tests
             b[b.Length - 2] = x;
             b[b.Length - 1] = 0x5D;
             return b;
+        }
+
+        /// <summary>What the ServiceLog logger writes while the action runs.</summary>
+        public static string Logged(Action action)
+        {
+            MemoryAppender appender = new MemoryAppender();
+            Logger logger = (Logger)Log.Logger;
+            logger.Level = Level.Info;
+            logger.Repository.Configured = true;
+            logger.AddAppender(appender);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                logger.RemoveAppender(appender);
+            }
+            return string.Join("\n", appender.GetEvents().Select(e => e.Level + " " + e.RenderedMessage));
         }
 
         public static MessageQueue Queue(string endPointName)
