@@ -684,7 +684,8 @@ namespace TP_DCL_Application
                 cmd = '%';
                 StringBuilder errorPacket = new StringBuilder();
                 errorPacket.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
-                errorPacket.Append("boxID:" + OnlineDeviceIDs.getOnlineDeviceID(oCommIP.Address.ToString()));
+                boxID = OnlineDeviceIDs.getOnlineDeviceID(oCommIP.Address.ToString());
+                errorPacket.Append("boxID:" + boxID);
                 errorPacket.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
                 errorPacket.Append("msg:<#MessageType#>, comm1:" + epSender.Address + ", comm2:" + epSender.Port + ", protocolType:" + this.protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
 
@@ -699,12 +700,17 @@ namespace TP_DCL_Application
 
                 for (int i = 15; i <= udpIn.Length - 5; i++)
                 {
-                    dataParam += Convert.ToChar(udpIn[i]).ToString();
+                    dataParam += Convert.ToChar(Convert.ToUInt32(udpIn[i], 2)).ToString();
                 }
 
                 errorPacket.Append(dataParam);
 
                 errorPacket = errorPacket.Replace("<#MessageType#>", "Send Box Status-022");
+                this.deviceMessagePriority = System.Messaging.MessagePriority.VeryLow;
+                if (!string.IsNullOrEmpty(boxID))
+                {
+                    CommonFunctions.LogMessageInQueue_TP(errorPacket.ToString(), this.deviceMessagePriority, epSender, log);
+                }
             }
             else
             {
@@ -914,6 +920,13 @@ namespace TP_DCL_Application
                         // VeryLow priority.
                         if (errorPacket != null && !string.IsNullOrEmpty(boxID))
                         {
+                            // The sender is registered under its IMEI, so a later box-status packet
+                            // from the same address carries that IMEI.
+                            OnlineDeviceIDs.RemoveInActiveOnlineDevices();
+                            if (OnlineDeviceIDs.getOnlineDeviceIPs(boxID) == string.Empty)
+                                OnlineDeviceIDs.AddOnlineDevices(boxID, oCommIP.Address.ToString(), oCommIP.Port.ToString());
+                            else
+                                OnlineDeviceIDs.UpdateOnlineDevices(boxID, oCommIP.Address.ToString(), oCommIP.Port.ToString());
                             CommonFunctions.LogMessageInQueue_TP(errorPacket.ToString(), this.deviceMessagePriority, epSender, log);
                         }
                     }
