@@ -14,14 +14,9 @@ namespace TP_DCL_Application
         /// </summary>
         private StringBuilder ParseKeepAlivePacket(char cmd)
         {
-            StringBuilder dataToSend = new StringBuilder();
+            StringBuilder dataToSend = StandardHead(udpIn, cmd);
 
-            dataToSend.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
-            dataToSend.Append("boxID:" + Convert.ToInt32(udpIn[3] + udpIn[2] + udpIn[1], 2) + ", ");
-            dataToSend.Append("origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
-            dataToSend.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
-            dataToSend.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:Nothing");
-
+            dataToSend.Append("Nothing");
             log.Info("MSG_IN : " + dataToSend.ToString());
 
             deviceMessagePriority = MessagePriority.VeryLow;
@@ -101,13 +96,7 @@ namespace TP_DCL_Application
         /// </summary>
         private StringBuilder ParseControllerPayload(string[] udp, char cmd, bool isCombined, ILog log)
         {
-            StringBuilder dataToSend = new StringBuilder();
-
-            dataToSend.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
-            dataToSend.Append("boxID:" + Convert.ToInt32(udp[3] + udp[2] + udp[1], 2) + ", ");
-            dataToSend.Append("origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
-            dataToSend.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
-            dataToSend.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:");
+            StringBuilder dataToSend = StandardHead(udp, cmd);
 
             for (int i = 5; i < udp.Length - 2; i++)
             {
@@ -118,6 +107,22 @@ namespace TP_DCL_Application
             log.Info((isCombined ? "--" : "") + "MSG_IN : " + dataToSend.ToString());
 
             deviceMessagePriority = MessagePriority.VeryLow;
+            return dataToSend;
+        }
+
+        /// <summary>
+        /// Head of a standard-frame reply with no position, as ParseSendDefaultDialNo writes it (box
+        /// id from bytes 3, 2, 1, server UTC for both times), up to "Param:".
+        /// </summary>
+        private StringBuilder StandardHead(string[] udp, char cmd)
+        {
+            StringBuilder dataToSend = new StringBuilder();
+
+            dataToSend.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
+            dataToSend.Append("boxID:" + Convert.ToInt32(udp[3] + udp[2] + udp[1], 2) + ", ");
+            dataToSend.Append("origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+            dataToSend.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
+            dataToSend.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:");
             return dataToSend;
         }
 
