@@ -943,8 +943,6 @@ namespace TP_DCL_Application
             }
         }
 
-
-
         /// <summary>
         /// Builds the text for a packet that could not be parsed. It contains the hex dump, the
         /// server's UTC time and the sender endpoint, and it sets the instance priority to Lowest.
