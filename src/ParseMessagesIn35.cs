@@ -486,6 +486,13 @@ namespace TP_DCL_Application
                                             {
                                                 byte[] sendBytes = null;
                                                 log.Info("Parsed Data : " + returnString.ToString());
+                                                IPUpdateClient slsClient = new IPUpdateClient("SLSIPUpdate");
+                                                sendBytes = slsClient.ProcessIPUpdate(returnString);
+                                                slsClient.Close();
+                                                using (UdpClient ackClient = new UdpClient())
+                                                {
+                                                    ackClient.Send(sendBytes, sendBytes.Length, epSender);
+                                                }
                                                 log.InfoFormat("Sent the ACK to the IP {0} and port {1} by getting it from SLS", epSender.Address.ToString(), epSender.Port.ToString());
                                                 sendBytes = null;
                                             }

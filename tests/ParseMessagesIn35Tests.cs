@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Messaging;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.Text;
 using Xunit;
 using static TP_DCL_Application.Tests.Support;
 
@@ -184,18 +188,27 @@ namespace TP_DCL_Application.Tests
         }
 
         [Fact]
-        public void IpUpdateIsLoggedAndNothingIsQueued()
+        public void IpUpdateSendsTheSlsAnswerBackAndQueuesNothing()
         {
-            byte[] ipUpdate = LongId('#', "123456", Hex("37 46 30 30 30 30 30 31 31 33 41 42 37 46 30 30 30 30 30 32 31 46 39 30 01 14"));
+            byte[] ipUpdate = LongId('#', "246810", Encoding.ASCII.GetBytes("0A01020313AB7F00000113AB").Concat(new byte[] { 2, 21 }).ToArray());
             Purge();
-            using (ParseMessagesIn35 parser = new ParseMessagesIn35())
+            using (UdpClient device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
-                string log = Logged(() => parser.ParseData(ipUpdate, Device, 1, Log));
-                parser.ParseData(Standard('$'), Device, 2, Log);
+                IPEndPoint sender = (IPEndPoint)device.Client.LocalEndPoint, from = null;
+                using (ServiceHost host = SlsService.IPUpdateProcessor.Open())
+                using (ParseMessagesIn35 parser = new ParseMessagesIn35())
+                {
+                    parser.ParseData(ipUpdate, sender, 1, Log);
+                }
+                device.Client.ReceiveTimeout = 5000;
+                string answer = Encoding.ASCII.GetString(device.Receive(ref from));
+                Assert.StartsWith("seqN:1, boxID:246810", answer);
+                Assert.Contains("msg:IPUpdate-019, comm1:10.1.2.3, comm2:5035, ", answer);
+                Assert.EndsWith("destinationIP:127.0.0.1:5035, Param:IPReason=2;Modem Signal Strength=21", answer);
 
-                Assert.True(parser.IsIPUpdate);
-                Assert.Contains("msg:IPUpdate-019, comm1:127.0.0.1, comm2:5035, ", log);
-                Assert.Contains("priority:9, destinationIP:127.0.0.2:8080, Param:IPReason=1;Modem Signal Strength=20", log);
+                string log = Logged(() => { using (ParseMessagesIn35 parser = new ParseMessagesIn35()) parser.ParseData(ipUpdate, sender, 2, Log); });
+                Assert.Contains("Error in communicating with the SLS", log);
+                Assert.False(device.Client.Poll(500000, SelectMode.SelectRead));
             }
             Assert.Empty(All());
         }
