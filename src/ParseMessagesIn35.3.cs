@@ -268,13 +268,7 @@ namespace TP_DCL_Application
 
         private StringBuilder ParseSendKeepAliveIntervals(char cmd)
         {
-            StringBuilder dataToSend = new StringBuilder();
-
-            dataToSend.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
-            dataToSend.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]) + ", ");
-            dataToSend.Append("origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
-            dataToSend.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
-            dataToSend.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:");
+            StringBuilder dataToSend = LongIdHead(cmd);
 
             dataToSend.Append("Interval=" + Convert.ToInt32(udpIn[8], 2) + ";");
             dataToSend.Append("Reporting Status=" + Convert.ToInt32(udpIn[9], 2) + ";");

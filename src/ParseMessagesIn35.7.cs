@@ -51,7 +51,7 @@ namespace TP_DCL_Application
         }
 
         /// <summary>
-        /// Head of a long-id reply, as ParseSendKeepAliveIntervals writes it, up to "Param:".
+        /// Head of a long-id reply, up to "Param:".
         /// </summary>
         private StringBuilder LongIdHead(char cmd)
         {
