@@ -3,12 +3,13 @@ using System.Data;
 using System.IO;
 using System.Text;
 using System.Configuration;
+using System.Runtime.CompilerServices;
 
 namespace TP_DCL_Application
 {
     /// <summary>
     /// Holds one shared in-memory table of connections for the whole process. Every method reads or
-    /// changes this same table, and nothing is saved anywhere else.
+    /// changes this same table, one call at a time, and nothing is saved anywhere else.
     /// </summary>
     public static class OnlineUser_DB
     {
@@ -88,6 +89,7 @@ namespace TP_DCL_Application
         /// </summary>
         /// <param name="strConnectionId">User Connection Id</param>
         /// <param name="strUserName">User Login Name</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void AddOnlineUser(string strConnectionId, string strUserName, string orgCode, string grpName, int isAsset, long userId)
         {
             AddtoLogFile("Step ---> " + strConnectionId + "," + strUserName + "," + orgCode + "," + grpName + "," + isAsset + "," + userId + "," + DateTime.UtcNow);            
@@ -123,6 +125,7 @@ namespace TP_DCL_Application
         /// Remove Online User From Data Table 
         /// </summary>
         /// <param name="strConnectionId">User Connection Id</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void RemoveOnlineUser(string strConnectionId)
         {
             // Only active rows are removed here. Rows already marked inactive stay until
@@ -141,6 +144,7 @@ namespace TP_DCL_Application
         /// <summary>
         /// Method to Remove User from DataTable if he is Inactive for set of time
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void RemoveInActiveOnlineUser()
         {
             // First pass: drop every row flagged inactive, whatever its age.
@@ -179,6 +183,7 @@ namespace TP_DCL_Application
         /// </summary>
         /// <param name="username">User Name</param>
         /// <returns>CONNECTION ID</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static string getOnlineUserId(string username)
         {
             string connId = string.Empty;
@@ -198,6 +203,7 @@ namespace TP_DCL_Application
         /// <param name="groupName">Group Name</param>
         /// <param name="UserList">Comma separated User Ids</param>
         /// <returns>CONNECTION IDS</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static StringBuilder getOnlineConnectionIds(string groupName, StringBuilder UserList)
         {
             StringBuilder connId = new StringBuilder();
@@ -219,6 +225,7 @@ namespace TP_DCL_Application
         /// </summary>
         /// <param name="groupName">Group Name</param>
         /// <returns>CONNECTION IDS</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static StringBuilder getGroupOnlineConnectionIds(string groupName)
         {
             StringBuilder connId = new StringBuilder();
@@ -235,6 +242,7 @@ namespace TP_DCL_Application
         /// Method to get User Name using Connection Id
         /// </summary>
         /// <returns>UseR Name</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static string getOnlineUserName(string connId)
         {
             string userName = string.Empty;
@@ -252,6 +260,7 @@ namespace TP_DCL_Application
         /// <param name="orgCode">Org Code</param>
         /// <param name="username">Asset Name</param>
         /// <returns>Asset state, or CONNECTION IDS and names</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static string getOnlineAssets(string orgCode, string username)
         {
             // A named asset yields "online" or "offline". Without a name, the result lists every
@@ -290,6 +299,7 @@ namespace TP_DCL_Application
         /// <param name="username">Tokenid/Username</param>
         /// <param name="tousername">Group/Username</param>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static int validateGroupUsers(string username, string tousername)
         {
             // Stays 1 when neither a user nor a group is found.
@@ -321,6 +331,7 @@ namespace TP_DCL_Application
         /// </summary>
         /// <param name="username">Tokenid/UserName</param>
         /// <param name="orgCode">Organization Code</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void updateDuplicateUserName(string username, string orgCode)
         {
             // Without an org code, matching rows in every org are deactivated.
@@ -347,6 +358,7 @@ namespace TP_DCL_Application
         /// <param name="fromConnId">Sender connection ID</param>
         /// <param name="toConnId">Receiver connection ID</param>
         /// <param name="grpName">Group Name</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void UpdateCommunicationDate(string fromConnId, string toConnId, string grpName)
         {
             // The parentheses make the active check apply to both sides of the OR. Example:

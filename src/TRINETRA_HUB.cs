@@ -19,6 +19,8 @@ namespace TP_DCL_Application
         public Task messageTransfer(string fromConnectionId, string toUserName, string message)
         {
             Task taskMessage = null;
+            // The sender is the calling connection, whatever id the client passes.
+            fromConnectionId = Context.ConnectionId;
             string fromUserName = OnlineUser_DB.getOnlineUserName(fromConnectionId);
             string toConnectionId = OnlineUser_DB.getOnlineUserId(toUserName);
             int IsGroup = OnlineUser_DB.validateGroupUsers(fromUserName, toUserName);
@@ -141,6 +143,7 @@ namespace TP_DCL_Application
 
         public void openConnection(string connId, string username, string orgCode)
         {
+            connId = Context.ConnectionId;
             AddtoLogFile("connection established ---> connection id <" + connId + "> user <" + username + "> org <" + orgCode + ">");
 
             try
@@ -159,6 +162,7 @@ namespace TP_DCL_Application
 
         public void openConnection_portal(string connId, string username, string orgCode, string groupName, Int64 userId)
         {
+            connId = Context.ConnectionId;
             AddtoLogFile("connection established ---> connection id <" + connId + "> user <" + username + "> org <" + orgCode + ">");
 
             try
@@ -183,6 +187,7 @@ namespace TP_DCL_Application
 
         public void closeConnection(string connId, string username)
         {
+            connId = Context.ConnectionId;
             try
             {
                 OnlineUser_DB.RemoveOnlineUser(connId);
@@ -197,6 +202,7 @@ namespace TP_DCL_Application
 
         public void closeConnection_portal(string connId, string username, string groupName)
         {
+            connId = Context.ConnectionId;
             try
             {
                 OnlineUser_DB.RemoveOnlineUser(connId);
@@ -218,18 +224,22 @@ namespace TP_DCL_Application
 
             String logfilepath = logpath + FileName;
 
-            if (File.Exists(logfilepath))
+            // OnlineUser_DB's synchronized methods hold this same lock while they write this file.
+            lock (typeof(OnlineUser_DB))
             {
-                using (StreamWriter writer = new StreamWriter(logfilepath, true))
+                if (File.Exists(logfilepath))
                 {
-                    writer.WriteLine(DateTime.Now.ToString() + " : " + Message);
+                    using (StreamWriter writer = new StreamWriter(logfilepath, true))
+                    {
+                        writer.WriteLine(DateTime.Now.ToString() + " : " + Message);
+                    }
                 }
-            }
-            else
-            {
-                StreamWriter failed = File.CreateText(logfilepath);
-                failed.WriteLine(DateTime.Now.ToString() + " : " + Message);
-                failed.Close();
+                else
+                {
+                    StreamWriter failed = File.CreateText(logfilepath);
+                    failed.WriteLine(DateTime.Now.ToString() + " : " + Message);
+                    failed.Close();
+                }
             }
         }
     }

@@ -1,8 +1,9 @@
 // Stand-in for the Microsoft.AspNet.SignalR 2.x server, which NuGet does not serve here. It holds
-// only the members trinetra_HUB calls and works in process, with no network transport: it keeps
-// which connection ids are in which group, and delivers every client call made through
-// Clients.Client(id) or Clients.Group(name) to each addressed connection, where the host reads it
-// with Received(connectionId).
+// only the members trinetra_HUB calls and works in process, with no network transport: the host
+// gives each hub the calling connection's id in Context; it keeps which connection ids are in
+// which group, and delivers every client call made through Clients.Client(id) or
+// Clients.Group(name) to each addressed connection, where the host reads it with
+// Received(connectionId).
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -21,12 +22,25 @@ namespace Microsoft.AspNet.SignalR.Hubs
 
         public string HubName { get; private set; }
     }
+
+    /// <summary>The connection that made the current hub call.</summary>
+    public class HubCallerContext
+    {
+        public HubCallerContext(string connectionId)
+        {
+            ConnectionId = connectionId;
+        }
+
+        public string ConnectionId { get; private set; }
+    }
 }
 
 namespace Microsoft.AspNet.SignalR
 {
     public abstract class Hub
     {
+        public Hubs.HubCallerContext Context { get; set; }
+
         public HubConnectionContext Clients { get; set; }
 
         public GroupManager Groups { get; set; }

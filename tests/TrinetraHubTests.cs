@@ -5,21 +5,23 @@ using System.IO;
 using System.Messaging;
 using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR;
+using Microsoft.AspNet.SignalR.Hubs;
 using Xunit;
 using static TP_DCL_Application.Tests.Support;
 
 namespace TP_DCL_Application.Tests
 {
-    /// <summary>Calls trinetra_HUB as the SignalR host does: a new hub per call, with the
-    /// stand-in's Clients and Groups.</summary>
+    /// <summary>Calls trinetra_HUB as the SignalR host does: a new hub per call, with the calling
+    /// connection in Context and the stand-in's Clients and Groups.</summary>
     public class TrinetraHubTests
     {
         static readonly HubContext context = GlobalHost.ConnectionManager.GetHubContext<trinetra_HUB>();
 
-        static trinetra_HUB Hub()
+        static trinetra_HUB Hub(string connectionId)
         {
-            return new trinetra_HUB { Clients = context.Clients, Groups = context.Groups };
+            return new trinetra_HUB { Context = new HubCallerContext(connectionId), Clients = context.Clients, Groups = context.Groups };
         }
 
         static string Received(string connectionId)
@@ -40,8 +42,8 @@ namespace TP_DCL_Application.Tests
         [Fact]
         public void OpenConnectionsRegisterAssetsAndPortalUsersInTheirGroups()
         {
-            Hub().openConnection("open-c1", "open-asset", "ORG-OPEN");
-            Hub().openConnection_portal("open-p1", "open-user", "ORG-OPEN", "open-g1,open-g2", 7);
+            Hub("open-c1").openConnection("open-c1", "open-asset", "ORG-OPEN");
+            Hub("open-p1").openConnection_portal("open-p1", "open-user", "ORG-OPEN", "open-g1,open-g2", 7);
             context.Clients.Group("open-g2").acknowledge("to g2");
 
             Assert.Equal("open-c1", OnlineUser_DB.getOnlineUserId("open-asset"));
@@ -49,34 +51,42 @@ namespace TP_DCL_Application.Tests
             Assert.Equal("open-p1,", OnlineUser_DB.getGroupOnlineConnectionIds("open-g1").ToString());
             Assert.Equal("acknowledge(to g2)", Received("open-p1"));
             Assert.Contains("connection established ---> connection id <open-p1> user <open-user> org <ORG-OPEN>", DayLog());
+
+            // A client passing another connection's id registers and joins groups as itself.
+            Hub("open-p2").openConnection_portal("open-c1", "open-user2", "ORG-OPEN", "open-g3", 8);
+            Assert.Equal("open-p2,", OnlineUser_DB.getGroupOnlineConnectionIds("open-g3").ToString());
         }
 
         [Fact]
         public void MessageTransferRoutesToTheUserTheGroupOrBoth()
         {
-            Hub().openConnection("mt-a", "MT-A", "ORG-MT");
-            Hub().openConnection("mt-b", "MT-B", "ORG-MT");
-            Hub().openConnection_portal("mt-u", "mt-user", "ORG-MT", "MT-A", 1);
+            Hub("mt-a").openConnection("mt-a", "MT-A", "ORG-MT");
+            Hub("mt-b").openConnection("mt-b", "MT-B", "ORG-MT");
+            Hub("mt-u").openConnection_portal("mt-u", "mt-user", "ORG-MT", "MT-A", 1);
 
-            Hub().messageTransfer("mt-b", "MT-A", "one");
-            Hub().messageTransfer("mt-a", "mt-user", "two");
-            Hub().messageTransfer("mt-a", "MT-B", "three");
-            Assert.Null(Hub().messageTransfer("mt-b", "mt-nobody", "four"));
+            Hub("mt-b").messageTransfer("mt-b", "MT-A", "one");
+            Hub("mt-a").messageTransfer("mt-a", "mt-user", "two");
+            Hub("mt-a").messageTransfer("mt-a", "MT-B", "three");
+            Assert.Null(Hub("mt-b").messageTransfer("mt-b", "mt-nobody", "four"));
 
             Assert.Equal("acknowledge(one)", Received("mt-a"));
             Assert.Equal("acknowledge(three)", Received("mt-b"));
             Assert.Equal("acknowledge(two)|acknowledge(three)", Received("mt-u"));
             Assert.Contains("MT-B (mt-b) -> unknown > four", DayLog());
+
+            // The sender is the calling connection, not the id the client passes.
+            Hub("mt-b").messageTransfer("mt-a", "mt-nobody", "five");
+            Assert.Contains("MT-B (mt-b) -> unknown > five", DayLog());
         }
 
         [Fact]
         public void FmsBroadcastReachesTheWholeGroupOrOnlyTheListedUsers()
         {
-            Hub().openConnection_portal("fms-1", "fms-user1", "ORG-FMS", "fms-group", 101);
-            Hub().openConnection_portal("fms-2", "fms-user2", "ORG-FMS", "fms-group", 102);
+            Hub("fms-1").openConnection_portal("fms-1", "fms-user1", "ORG-FMS", "fms-group", 101);
+            Hub("fms-2").openConnection_portal("fms-2", "fms-user2", "ORG-FMS", "fms-group", 102);
 
-            Hub().messageTransfer_fms("fms-group", "all", new StringBuilder("101,102"));
-            Hub().messageTransfer_fms("fms-group", "part", new StringBuilder("102"));
+            Hub("fms-1").messageTransfer_fms("fms-group", "all", new StringBuilder("101,102"));
+            Hub("fms-1").messageTransfer_fms("fms-group", "part", new StringBuilder("102"));
 
             Assert.Equal("acknowledge(all)", Received("fms-1"));
             Assert.Equal("acknowledge(all)|acknowledge(part)", Received("fms-2"));
@@ -85,11 +95,11 @@ namespace TP_DCL_Application.Tests
         [Fact]
         public void ClosingConnectionsRemovesUsersAndGroupMembership()
         {
-            Hub().openConnection("close-c", "close-asset", "ORG-CLOSE");
-            Hub().openConnection_portal("close-p", "close-user", "ORG-CLOSE", "close-group", 1);
+            Hub("close-c").openConnection("close-c", "close-asset", "ORG-CLOSE");
+            Hub("close-p").openConnection_portal("close-p", "close-user", "ORG-CLOSE", "close-group", 1);
 
-            Hub().closeConnection("close-c", "close-asset");
-            Hub().closeConnection_portal("close-p", "close-user", "close-group");
+            Hub("close-c").closeConnection("close-c", "close-asset");
+            Hub("close-p").closeConnection_portal("close-p", "close-user", "close-group");
             context.Clients.Group("close-group").acknowledge("after close");
 
             Assert.Equal("", OnlineUser_DB.getOnlineUserId("close-asset"));
@@ -101,7 +111,7 @@ namespace TP_DCL_Application.Tests
         [Fact]
         public void LiveTrackingFrameReachesTheGroupOfItsBoxIdAndIsNotQueued()
         {
-            Hub().openConnection_portal("live-p", "live-user", "ORG-LIVE", "7777", 1);
+            Hub("live-p").openConnection_portal("live-p", "live-user", "ORG-LIVE", "7777", 1);
 
             Message[] queued = Parse35(Standard('R', 7777));
 
@@ -112,24 +122,37 @@ namespace TP_DCL_Application.Tests
         }
 
         [Fact]
+        public void ConcurrentConnectionsKeepEveryRowAndLogLine()
+        {
+            Parallel.For(0, 200, i => Hub("par-" + i).openConnection_portal("par-" + i, "par-user" + i, "ORG-PAR", "par-group", i));
+
+            string log = DayLog();
+            for (int i = 0; i < 200; i++)
+            {
+                Assert.Equal("par-user" + i, OnlineUser_DB.getOnlineUserName("par-" + i));
+                Assert.Contains("connection established ---> connection id <par-" + i + ">", log);
+            }
+        }
+
+        [Fact]
         public void RegistryRules()
         {
             // A second login of the same user and org marks the first inactive; the next
             // openConnection removes it, and rows silent for 30 minutes.
-            Hub().openConnection("reg-1", "reg-asset", "ORG-REG");
-            Hub().openConnection("reg-2", "reg-asset", "ORG-REG");
+            Hub("reg-1").openConnection("reg-1", "reg-asset", "ORG-REG");
+            Hub("reg-2").openConnection("reg-2", "reg-asset", "ORG-REG");
             Assert.Equal("reg-2", OnlineUser_DB.getOnlineUserId("reg-asset"));
             Assert.Equal("", OnlineUser_DB.getOnlineUserName("reg-1"));
-            Hub().openConnection("reg-silent", "reg-silent", "ORG-REG");
+            Hub("reg-silent").openConnection("reg-silent", "reg-silent", "ORG-REG");
             Registry().Select("sConnectionId = 'reg-silent'")[0]["dCommunicationTime"] = DateTime.UtcNow.AddMinutes(-31).ToString();
-            Hub().openConnection("reg-3", "reg-other", "ORG-REG");
+            Hub("reg-3").openConnection("reg-3", "reg-other", "ORG-REG");
             Assert.Empty(Registry().Select("sConnectionId IN ('reg-1', 'reg-silent')"));
             Assert.Equal("reg-2 : reg-asset,reg-3 : reg-other,", OnlineUser_DB.getOnlineAssets("ORG-REG", null));
             Assert.Equal("offline", OnlineUser_DB.getOnlineAssets("ORG-REG", "reg-silent"));
 
             // Portal users: connection ids by group and by user id list.
-            Hub().openConnection_portal("reg-p1", "reg-user1", "ORG-REG", "reg-group", 11);
-            Hub().openConnection_portal("reg-p2", "reg-user2", "ORG-REG", "reg-group", 12);
+            Hub("reg-p1").openConnection_portal("reg-p1", "reg-user1", "ORG-REG", "reg-group", 11);
+            Hub("reg-p2").openConnection_portal("reg-p2", "reg-user2", "ORG-REG", "reg-group", 12);
             Assert.Equal("reg-p2,", OnlineUser_DB.getOnlineConnectionIds("reg-group", new StringBuilder("12")).ToString());
             Assert.Equal("reg-p1,reg-p2,", OnlineUser_DB.getGroupOnlineConnectionIds("reg-group").ToString());
 
