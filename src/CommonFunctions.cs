@@ -222,13 +222,12 @@ namespace TP_DCL_Application
         }
 
         /// <summary>
-        /// packetMessage is reassigned locally, so the caller's builder never receives the hex
-        /// text, and the bit strings are discarded.
+        /// Appends the hex text of the packet to the caller's packetMessage; the bit strings are
+        /// discarded.
         /// </summary>
         public static void ParseToStringArray(byte[] dataToBeParsed, ILog log, StringBuilder packetMessage)
         {
 
-            packetMessage = new StringBuilder();
             string[] strDataToBeParsed = new string[dataToBeParsed.Length];
             try
             {

@@ -29,13 +29,13 @@ namespace TP_DCL_Application
         }
 
         /// <summary>
-        /// The second-to-last byte is the checksum. A frame shorter than 2 bytes throws here.
+        /// The second-to-last byte is the checksum. A frame shorter than 2 bytes is not queued.
         /// </summary>
         public bool ParseOTAAck(Byte[] dataReceived, ILog log, IPEndPoint clientIP)
         {
             bool isMsgQueued = false;
 
-            if (XorStrings(dataReceived, dataReceived[dataReceived.Length - 2]) == 0)
+            if (dataReceived.Length >= 2 && XorStrings(dataReceived, dataReceived[dataReceived.Length - 2]) == 0)
             {
 
                 ParseToStringArray(dataReceived, log);
@@ -80,8 +80,8 @@ namespace TP_DCL_Application
                 }
             }
 
-            // Returns 0 on a match, otherwise the computed XOR, which is nonzero.
-            return Convert.ToUInt16(checkSumByte ^ xorString).Equals(0) ? Convert.ToUInt16(checkSumByte ^ xorString) : checkSumByte;
+            // Returns 0 on a match, otherwise the computed XOR against the checksum byte, which is nonzero.
+            return Convert.ToUInt16(checkSumByte ^ xorString);
         }
 
         

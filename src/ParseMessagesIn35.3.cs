@@ -25,7 +25,7 @@ namespace TP_DCL_Application
                 dataToSend.Append("ExSensorNo=" + SensorNumber + ";");
 
                 uint sensingInterval = Convert.ToUInt32(udpIn[i+3] + udpIn[i+2] + udpIn[i+1], 2);
-                dataToSend.Append("Reporting Interval=" + (sensingInterval == 0 ? "Disabled" : (sensingInterval == 1 ? "Enabled" : (sensingInterval >= 30 && sensingInterval <= 86400 ? "0" : "Reserved"))) + ";");
+                dataToSend.Append("Reporting Interval=" + (sensingInterval == 0 ? "Disabled" : (sensingInterval == 1 ? "Enabled" : (sensingInterval >= 30 && sensingInterval <= 86400 ? CommonFunctions.GetDuration((int)sensingInterval) : "Reserved"))) + ";");
 
                 if (SensorNumber == 0)
                 {

@@ -114,7 +114,6 @@ namespace TP_DCL_Application
                     logLine.Append("Reporting Interval=" + CommonFunctions.GetDuration((int)iVal) + ";");
                 else
                     logLine.Append("Reporting Interval=" + "Reserved" + ";");
-                logLine.Append("SensorMessages=" + udpIn[12] + ";");
                 logLine.Append("ReportingIn=TimeBased;");
             }
             logLine.Append("Speed Threshold=" + Convert.ToInt16(udpIn[11], 2).ToString() + ";");
@@ -305,7 +304,7 @@ namespace TP_DCL_Application
             {
                 localUDPIn = new string[32];
                 int recordStart = 7 + (i * recordSize);
-                if (recordSize > localUDPIn.Length - 4 || recordStart + recordSize > udpIn.Length)
+                if (recordSize > localUDPIn.Length - 6 || recordStart + recordSize > udpIn.Length)
                 {
                     log.Error("---> INTERNAL record " + i + " of " + noOfRecords + " with RECSIZE=" + recordSize + " does not fit in packet of length " + udpIn.Length);
                     break;

@@ -379,11 +379,11 @@ namespace TP_DCL_Application
                             break;
                         case (int)EnumAppExceptions.Mdt:
                             // Byte 24 is compared as uppercase hex text. FF maps to disconnected,
-                            // FE to connected, and "07" to memory full.
-                            messageString.Replace("Non-Alarm-091", Convert.ToInt32(dataPacketBitString[24], 2).ToString("X") == "FF" ? "MDT Disconnected-109" : (Convert.ToInt32(dataPacketBitString[24], 2).ToString("X") == "FE" ? "MDT Connected-110" : (Convert.ToInt32(dataPacketBitString[24], 2).ToString("X")) == "07" ? "MDT Memory Full-112" : "MDT Error Code-111"));
+                            // FE to connected, and "07" (two digits) to memory full.
+                            messageString.Replace("Non-Alarm-091", Convert.ToInt32(dataPacketBitString[24], 2).ToString("X") == "FF" ? "MDT Disconnected-109" : (Convert.ToInt32(dataPacketBitString[24], 2).ToString("X") == "FE" ? "MDT Connected-110" : (Convert.ToInt32(dataPacketBitString[24], 2).ToString("X2")) == "07" ? "MDT Memory Full-112" : "MDT Error Code-111"));
                             // The numeric Error Code is added only when none of the three named
                             // texts matched.
-                            if (!(Convert.ToInt32(dataPacketBitString[24], 2).ToString("X") == "FF" || Convert.ToInt32(dataPacketBitString[24], 2).ToString("X") == "FE" || Convert.ToInt32(dataPacketBitString[24], 2).ToString("X") == "07"))
+                            if (!(Convert.ToInt32(dataPacketBitString[24], 2).ToString("X") == "FF" || Convert.ToInt32(dataPacketBitString[24], 2).ToString("X") == "FE" || Convert.ToInt32(dataPacketBitString[24], 2).ToString("X2") == "07"))
                                 messageString.Append("Error Code=" + (Convert.ToInt32(dataPacketBitString[24], 2).ToString()) + ";");
                             break;
                         case (int)EnumAppExceptions.Shutdown:

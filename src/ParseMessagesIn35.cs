@@ -327,8 +327,8 @@ namespace TP_DCL_Application
 
 
 
-                // Four bytes is the smallest size checked before the frame bytes are read.
-                if (!(udpIn.Length < 4))
+                // Six bytes is the smallest size checked before the frame bytes (up to byte 5) are read.
+                if (!(udpIn.Length < 6))
                 {
 
                     if (System.Convert.ToChar(System.Convert.ToUInt32(udpIn[0], 2)) == '[' && System.Convert.ToChar(System.Convert.ToUInt32(udpIn[udpIn.Length - 1], 2)) == ']')
@@ -809,7 +809,7 @@ namespace TP_DCL_Application
             // Three cells are always emitted, each ending with '|'.
             int count = 3;
 
-            // Each cell's fields start at this index, which advances by 3 per cell: 8, 11 and 14.
+            // Each cell's five bytes start at this index, which advances by 5 per cell: 8, 13 and 18.
             int iMCC = 8;
 
 
@@ -819,18 +819,18 @@ namespace TP_DCL_Application
                 syncblockData.Append(";MNC:" + System.Convert.ToInt32(udpIn[6] + udpIn[7], 2));
                 syncblockData.Append(";LAC:" + System.Convert.ToInt32(udpIn[iMCC + 1] + udpIn[iMCC + 2], 2));
                 syncblockData.Append(";CellID:" + System.Convert.ToInt32(udpIn[iMCC + 3] + udpIn[iMCC + 4], 2));
-                // The signal strength of each cell is cut from character ranges of the bit strings
-                // in bytes 23 and 24. Cell 2 spans both bytes.
+                // The three 5-bit signal strengths follow bit 7 of byte 23 in turn: cell 1 in
+                // byte 23, cell 2 across bytes 23 and 24, cell 3 in byte 24.
                 if (cell == 1)
                     syncblockData.Append(";SS:" + System.Convert.ToInt32(udpIn[23].Substring(1, 5), 2));
                 else if (cell == 2)
-                    syncblockData.Append(";SS:" + System.Convert.ToInt32(udpIn[23].Substring(6, 2) + udpIn[24].Substring(2, 3), 2));
+                    syncblockData.Append(";SS:" + System.Convert.ToInt32(udpIn[23].Substring(6, 2) + udpIn[24].Substring(0, 3), 2));
                 else
-                    syncblockData.Append(";SS:" + System.Convert.ToInt32(udpIn[23].Substring(3, 5), 2));
+                    syncblockData.Append(";SS:" + System.Convert.ToInt32(udpIn[24].Substring(3, 5), 2));
 
                 syncblockData.Append("|");
 
-                iMCC += 3;
+                iMCC += 5;
             }
 
 
@@ -907,9 +907,9 @@ namespace TP_DCL_Application
             // '1').
             s.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, Ignition:" + udpIn[8][7] + ", isArmed:0, priority:0, Odometer:0, Param:");
             s.Append("iButton=" + ((udpIn[8][0] == '1') ? "Disconnected" : "Connected") + ";");
-            // The driver number comes from the first six characters of byte 8's bit string, the
-            // same string whose first character is the iButton flag.
-            s.Append("Driver Number=" + System.Convert.ToInt32(udpIn[8].Substring(0, 6), 2) + ";");
+            // The driver number comes from the five characters after the iButton flag in byte 8's
+            // bit string.
+            s.Append("Driver Number=" + System.Convert.ToInt32(udpIn[8].Substring(1, 5), 2) + ";");
             // Each of the eight id bytes becomes two lowercase hex digits. PadLeft keeps the
             // leading zeros, so the id is always 16 characters.
             s.Append("Current Driver ID=" + System.Convert.ToString(System.Convert.ToInt32(udpIn[9], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[10], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[11], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[12], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[13], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[14], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[15], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[16], 2), 16).PadLeft(2, '0'));

@@ -877,7 +877,7 @@ namespace TP_DCL_Application
 
 
 
-                            errorPacket.Append(";GSMSignalStrength1=" + Convert.ToInt32(udpIn[106], 2).ToString());
+                            errorPacket.Append(";GSMSignalStrength=" + Convert.ToInt32(udpIn[106], 2).ToString());
                             // The cell fields are 2-byte little-endian values. The single bytes
                             // between them, at 106, 122, 128, 134 and 140, are signal strengths.
                             errorPacket.Append(";MCC=" + Convert.ToInt32(udpIn[109] + udpIn[108], 2).ToString());

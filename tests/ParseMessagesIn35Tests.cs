@@ -67,7 +67,7 @@ namespace TP_DCL_Application.Tests
         [Theory]
         [InlineData('A', "", "msg:Acknowledgement-020", "Param:Nothing")]
         [InlineData('Q', "01 00 00 00 00 31 32 2E 35 30 33 2E 37 00 53 4E 31 7C 56 32 7C 4D 33 7C 38 39 39 31 7C 39 38 34 35 30 7C", "msg:Send Box Status-022", "isArmed:1, priority:0, Param:Main Battery=12.5;Backup Battery=03.7;S.No=SN1;Version=V2;Memory=M3;ESN No=8991;Cell No=98450;")]
-        [InlineData('N', "3C 00 00 50 0F 2C 01", "msg:Send Box Setup-021", "Param:Reporting Interval=00$$01$$00;SensorMessages=00001111;ReportingIn=TimeBased;Speed Threshold=80;SensorMessages=00001111;GeoFence=300;")]
+        [InlineData('N', "3C 00 00 50 0F 2C 01", "msg:Send Box Setup-021", "Param:Reporting Interval=00$$01$$00;ReportingIn=TimeBased;Speed Threshold=80;SensorMessages=00001111;GeoFence=300;")]
         [InlineData('V', "02 02 01 03 00", "msg:SendGeoZoneIDs-028", "Param:258,3,")]
         [InlineData('j', "3C 00 00 05 00 65", "msg:Send Fuel Level Parameter-040", "Param:Reporting Interval=00$$01$$00;Fuel Drain Rate=5 %;Fuel Low Level Threshold=Disabled;Fuel High Level Threshold=Reserved;")]
         [InlineData('z', "39 38 37 36 35 34 33 32 31 30 00 00 00 00 00 00 01 00 00 7F AB 13 02 3C 00 00 0F 00 00 00 50 00 00 00 00 00 00 00 00 00 00 00 00 00 00 0A 14 1E 28", "msg:Send Extended BoxSetup-055", "Param:PhNo=9876543210;IPAddress=127.0.0.1;Port=5035;Channel=2;Reporting Interval=00$$01$$00;Speed Threshold=80;")]
@@ -76,6 +76,7 @@ namespace TP_DCL_Application.Tests
         [InlineData('W', "01 02 03", "msg:Send EEPROM-053", "Param:01 02 03 ")]
         [InlineData('Y', "03", "msg:Send Backup Battery Settings-073", "Param:Reporting Interval=5400")]
         [InlineData('q', "07 17 54 88 87 8C 86 9C 06 3C 00 00 00 10 27 00 00", "msg:Send Driver ID and Status-075", "Param:iButton=Connected;Driver Number=1;Current Driver ID=175488878c869c06;Driver Current Status=IN;Drive Duration=60;Drive Distance=10000;")]
+        [InlineData('q', "B7 17 54 88 87 8C 86 9C 06 3C 00 00 00 10 27 00 00", "msg:Send Driver ID and Status-075", "Param:iButton=Disconnected;Driver Number=13;")]
         [InlineData('&', "00 00 00 00 00 00 00 00 00 00 47 30 31 30 30 31 32 30 41 42 55 30 30 30 31 02 48 69 0A 14 1E 1A 0E", "msg:Send MDT Message to Server-077", "Msg Kind=0;Cancode=AB;User ID=U0001;Message=Hi;Group ID=G01;Outgoing Msg ID=12|G01;12;")]
         [InlineData('*', "47 30 31 54 30 31 30 30 34 32 0A 14 1E 1A 0E", "msg:Device ACK to Server for Incoming Message-099", "Param:Group ID=G01;Type=T01;Incoming Msg ID=0042;")]
         [InlineData('o', "0A 14 1E 28", "msg:Send Harsh Thresholds-097", "Param:HB=10;EB=20;HA=30;EA=40;")]
@@ -155,12 +156,14 @@ namespace TP_DCL_Application.Tests
         }
 
         [Theory]
-        [InlineData('@', MessagePriority.VeryLow, "msg:GPRS Location Update-154", "okGPS:-1, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:MCC:404;MNC:10;LAC:4660;CellID:22136;SS:15|",
-            new[] { 5, 0x01, 6, 0x00, 7, 0x0A, 8, 0x94, 9, 0x12, 10, 0x34, 11, 0x56, 12, 0x78, 23, 0x3E })]
+        [InlineData('@', MessagePriority.VeryLow, "msg:GPRS Location Update-154", "okGPS:-1, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:MCC:404;MNC:10;LAC:4660;CellID:22136;SS:15|MCC:405;MNC:10;LAC:258;CellID:772;SS:18|MCC:406;MNC:10;LAC:1286;CellID:1800;SS:31|",
+            new[] { 5, 0x01, 6, 0x00, 7, 0x0A, 8, 0x94, 9, 0x12, 10, 0x34, 11, 0x56, 12, 0x78, 13, 0x95, 14, 0x01, 15, 0x02, 16, 0x03, 17, 0x04, 18, 0x96, 19, 0x05, 20, 0x06, 21, 0x07, 22, 0x08, 23, 0x3E, 24, 0x5F })]
         [InlineData('O', MessagePriority.High, "msg:RFID Message-100", "Param:Punch:010;RF_ID=", new[] { 13, 0x24 })]
         [InlineData('O', MessagePriority.VeryLow, "msg:RFID Message-100", "Param:Punch:111;RF_ID=", new[] { 13, 0x74 })]
         [InlineData('M', MessagePriority.VeryLow, "msg:Send All External Sensor Status-074", "Param:ExSensorNo=1;Reporting Interval=Disabled;Current Fuel Level=1000 mV;Fuel=50%;Low Fuel Level=10;Fuel Drain Level=5|",
             new[] { 5, 1, 6, 0, 7, 0, 8, 0, 9, 0xE8, 10, 0x03, 11, 50, 12, 10, 13, 5 })]
+        [InlineData('M', MessagePriority.VeryLow, "msg:Send All External Sensor Status-074", "Param:ExSensorNo=1;Reporting Interval=00$$01$$00;", new[] { 5, 1, 6, 0x3C, 7, 0, 8, 0 })]
+        [InlineData('l', MessagePriority.VeryLow, "msg:MDT Memory Full-112", "Param:SENSOR_NUM=10;SENSOR_STATUS=OFF;Odometer=0;", new[] { 19, 9, 24, 7 })]
         [InlineData('h', MessagePriority.VeryLow, "msg:Send Default Dial Number-095", "Param:Default Dial Number=9876543210;",
             new[] { 5, '9', 6, '8', 7, '7', 8, '6', 9, '5', 10, '4', 11, '3', 12, '2', 13, '1', 14, '0', 15, '|' })]
         [InlineData('K', MessagePriority.VeryLow, "msg:Keep Alive-052", "okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:Nothing", new int[0])]

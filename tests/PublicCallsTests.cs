@@ -36,6 +36,16 @@ namespace TP_DCL_Application.Tests
         }
 
         [Fact]
+        public void ParseToStringArrayAppendsTheHexTextToTheCallersBuilder()
+        {
+            StringBuilder packetMessage = new StringBuilder();
+
+            typeof(CommandList).Assembly.GetType("TP_DCL_Application.CommonFunctions").GetMethod("ParseToStringArray").Invoke(null, new object[] { new byte[] { 0x0A, 0xFF }, Support.Log, packetMessage });
+
+            Assert.Equal("0A FF ", packetMessage.ToString());
+        }
+
+        [Fact]
         public void Crc16OfTheCheckString()
         {
             Crc16 crc = new Crc16();

@@ -32,7 +32,7 @@ namespace TP_DCL_Application.Tests
             int lat = 12345678, lon = 77123456;
             int[] fields = new[] { 0, '$', 65, ioEvent, 67, now.Hour, 68, now.Minute, 69, now.Second, 70, date >> 8, 71, date & 0xFF,
                 73, lat & 0xFF, 74, (lat >> 8) & 0xFF, 75, (lat >> 16) & 0xFF, 76, lat >> 24, 77, lon & 0xFF, 78, (lon >> 8) & 0xFF, 79, (lon >> 16) & 0xFF, 80, lon >> 24,
-                82, 60, 84, 90, 94, 0x0B, 108, 0x94, 109, 0x01 }
+                82, 60, 84, 90, 94, 0x0B, 106, 21, 108, 0x94, 109, 0x01 }
                 .Concat(Text(2, "HDR01")).Concat(Text(8, "VENDOR")).Concat(Text(15, "V1.0.0")).Concat(Text(22, "L")).Concat(Text(24, imei))
                 .Concat(Text(40, "KA01AB1234")).Concat(Text(51, "OPERATOR01")).Concat(Text(62, "NR")).ToArray();
             byte[] packet = new byte[145];
@@ -55,7 +55,7 @@ namespace TP_DCL_Application.Tests
             Assert.Contains(message + ", comm1:127.0.0.1, comm2:40001, protocolType:3.5, commMode:GPRS, lat:12.576130, lon:77.205760, okGPS:0, speed:60, heading:90, ", record);
             Assert.Contains(param, record);
             Assert.Contains("Header=HDR01;VendorID=VENDOR;Version=V1.0.0;PacketStatus=L;VehicleNumber=KA01AB1234;Operator=OPERATOR01;PacketType=NR;", record);
-            Assert.Contains(";MCC=404;", record);
+            Assert.Contains(";GSMSignalStrength=21;MCC=404;", record);
         }
 
         [Fact]
@@ -109,6 +109,7 @@ namespace TP_DCL_Application.Tests
             Assert.True(new OTAProcessing().ParseOTAAck(new byte[] { 0x5B, 0x01, 0x02, 0x04, 0x07, 0x5D }, Log, new IPEndPoint(IPAddress.Loopback, 40001)));
             Assert.True(new OTAProcessing().ParseOTAAck(new byte[] { 0x5B, 0x5B, 0x40, 0x5D }, Log, new IPEndPoint(IPAddress.Loopback, 40001)));
             Assert.False(new OTAProcessing().ParseOTAAck(new byte[] { 0x5B, 0x01, 0x02, 0x04, 0x09, 0x5D }, Log, new IPEndPoint(IPAddress.Loopback, 40001)));
+            Assert.False(new OTAProcessing().ParseOTAAck(new byte[] { 0x5B, 0x01, 0x02, 0x03, 0x09, 0x5D }, Log, new IPEndPoint(IPAddress.Loopback, 40001)));
 
             Message[] queued = All("SLSMSMQEndPoint_TP");
             Assert.Equal(2, queued.Length);
