@@ -30,8 +30,8 @@ namespace TP_DCL_Application
 
         /// <summary>
         /// Spherical law of cosines. Each degree of arc is 60 nautical miles, times 1.1515 to give
-        /// statute miles. Identical points can drift past 1 through rounding and make Acos return
-        /// NaN.
+        /// statute miles. Identical points can drift past 1 through rounding, so the cosine is held
+        /// at 1 at most before Acos.
         /// </summary>
         public static double DistanceTo(double lat1, double lon1, double lat2, double lon2, char unit = 'K')
         {
@@ -42,7 +42,7 @@ namespace TP_DCL_Application
             double dist =
                 Math.Sin(rlat1) * Math.Sin(rlat2) + Math.Cos(rlat1) *
                 Math.Cos(rlat2) * Math.Cos(rtheta);
-            dist = Math.Acos(dist);
+            dist = Math.Acos(Math.Min(dist, 1));
             dist = dist * 180 / Math.PI;
             dist = dist * 60 * 1.1515;
 

@@ -62,6 +62,8 @@ namespace TP_DCL_Application
         {
             try
             {
+                if (rvltDatabase == null)
+                    rvltDatabase = new SqlDatabase(sqlConnection);
                 executionCommand = rvltDatabase.GetStoredProcCommand("rvlf_sp_GetFaultyDevices");
                 // A timeout of 0 lets the procedure run without any time limit.
                 executionCommand.CommandTimeout = 0;
@@ -75,8 +77,8 @@ namespace TP_DCL_Application
         }
 
         /// <summary>
-        /// Sets the shared static database to null, which breaks every other instance that uses it
-        /// afterwards.
+        /// Sets the shared static database to null; the next GetFaultyDevice, on any instance,
+        /// creates it again.
         /// </summary>
         public void Dispose()
         {

@@ -36,6 +36,12 @@ namespace TP_DCL_Application.Tests
         }
 
         [Fact]
+        public void DistanceFromAPointToItselfIsZero()
+        {
+            Assert.Equal(0, CommandList.DistanceTo(89.2739, -65.4876, 89.2739, -65.4876));
+        }
+
+        [Fact]
         public void ParseToStringArrayAppendsTheHexTextToTheCallersBuilder()
         {
             StringBuilder packetMessage = new StringBuilder();
