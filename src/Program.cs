@@ -5,17 +5,20 @@ using System.Net.Sockets;
 using System.Threading;
 using log4net;
 using log4net.Config;
+using Microsoft.Owin.Hosting;
+using Owin;
 
 namespace TP_DCL_Application
 {
     /// <summary>
     /// Starts the DCL: one UDP listener per port setting, bound to DCLIPAddress, each datagram
-    /// handed to a new parser. It runs until stopped.
+    /// handed to a new parser, and the trinetra_HUB SignalR host on HubPortNo. It runs until stopped.
     /// </summary>
     public class Program
     {
         private static readonly ILog log = LogManager.GetLogger("ServiceLog");
         private static long seqNo = 0;
+        private static IDisposable hubHost;
 
         public static void Main(string[] args)
         {
@@ -45,6 +48,10 @@ namespace TP_DCL_Application
                 }
             });
             Listen("OTAPortNo", (data, clientIP, seq) => new OTAProcessing().ParseOTAAck(data, log, clientIP));
+
+            string hubUrl = "http://" + ConfigurationManager.AppSettings["DCLIPAddress"] + ":" + ConfigurationManager.AppSettings["HubPortNo"] + "/";
+            hubHost = WebApp.Start<Startup>(hubUrl);
+            log.Info("HUB LISTENING ON " + hubUrl);
         }
 
         private static void Listen(string portSetting, Action<byte[], IPEndPoint, long> parse)
@@ -72,6 +79,15 @@ namespace TP_DCL_Application
             });
             receiver.IsBackground = true;
             receiver.Start();
+        }
+    }
+
+    /// <summary>The OWIN start of the hub host: SignalR at /signalr.</summary>
+    public class Startup
+    {
+        public void Configuration(IAppBuilder app)
+        {
+            app.MapSignalR();
         }
     }
 }

@@ -12,7 +12,7 @@ namespace TP_DCL_Application.Tests
         public void DatagramToPortNoReachesTheQueueThroughTheListener()
         {
             Purge();
-            Program.Start();
+            StartProgram();
             using (UdpClient device = new UdpClient())
             {
                 byte[] tooShort = { 0x01, 0x02 };

@@ -15,6 +15,13 @@ namespace TP_DCL_Application.Tests
     {
         public static readonly ILog Log = LogManager.GetLogger("ServiceLog");
         public static readonly IPEndPoint Device = new IPEndPoint(IPAddress.Loopback, 40001);
+        static readonly Lazy<bool> started = new Lazy<bool>(() => { Program.Start(); return true; });
+
+        /// <summary>Starts the program's listeners and hub host, once per test run.</summary>
+        public static void StartProgram()
+        {
+            bool unused = started.Value;
+        }
 
         /// <summary>A 32-byte standard frame: box id, command, position, today's device time.</summary>
         public static byte[] Standard(char cmd, int boxId = 1234, params int[] bytesAt)

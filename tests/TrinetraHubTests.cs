@@ -1,32 +1,58 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Messaging;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR;
-using Microsoft.AspNet.SignalR.Hubs;
+using Microsoft.AspNet.SignalR.Client;
 using Xunit;
 using static TP_DCL_Application.Tests.Support;
 
 namespace TP_DCL_Application.Tests
 {
-    /// <summary>Calls trinetra_HUB as the SignalR host does: a new hub per call, with the calling
-    /// connection in Context and the stand-in's Clients and Groups.</summary>
+    /// <summary>Calls trinetra_HUB as the app and the portal do: each user a SignalR client
+    /// connection to the program's hub host, listening to acknowledge.</summary>
     public class TrinetraHubTests
     {
-        static readonly HubContext context = GlobalHost.ConnectionManager.GetHubContext<trinetra_HUB>();
-
-        static trinetra_HUB Hub(string connectionId)
+        class Client
         {
-            return new trinetra_HUB { Context = new HubCallerContext(connectionId), Clients = context.Clients, Groups = context.Groups };
-        }
+            readonly HubConnection connection;
+            readonly IHubProxy hub;
+            readonly List<string> received = new List<string>();
 
-        static string Received(string connectionId)
-        {
-            return string.Join("|", context.Clients.Received(connectionId));
+            public Client()
+            {
+                StartProgram();
+                connection = new HubConnection("http://" + ConfigurationManager.AppSettings["DCLIPAddress"] + ":" + ConfigurationManager.AppSettings["HubPortNo"] + "/");
+                hub = connection.CreateHubProxy("trinetra_HUB");
+                hub.On<string>("acknowledge", message => { lock (received) received.Add(message); });
+                connection.Start().Wait();
+            }
+
+            public string Id { get { return connection.ConnectionId; } }
+
+            public Task Invoke(string method, params object[] args)
+            {
+                return hub.Invoke(method, args);
+            }
+
+            public void Call(string method, params object[] args)
+            {
+                Invoke(method, args).Wait();
+            }
+
+            /// <summary>The messages received, "|"-joined, once at least count have come (10 s at most).</summary>
+            public string Received(int count)
+            {
+                for (int i = 0; i < 100 && received.Count < count; i++) Thread.Sleep(100);
+                lock (received) return string.Join("|", received);
+            }
         }
 
         static string DayLog()
@@ -42,95 +68,104 @@ namespace TP_DCL_Application.Tests
         [Fact]
         public void OpenConnectionsRegisterAssetsAndPortalUsersInTheirGroups()
         {
-            Hub("open-c1").openConnection("open-c1", "open-asset", "ORG-OPEN");
-            Hub("open-p1").openConnection_portal("open-p1", "open-user", "ORG-OPEN", "open-g1,open-g2", 7);
-            context.Clients.Group("open-g2").acknowledge("to g2");
+            Client c1 = new Client(), p1 = new Client(), p2 = new Client();
+            c1.Call("openConnection", c1.Id, "open-asset", "ORG-OPEN");
+            p1.Call("openConnection_portal", p1.Id, "open-user", "ORG-OPEN", "open-g1,open-g2", 7);
+            GlobalHost.ConnectionManager.GetHubContext<trinetra_HUB>().Clients.Group("open-g2").acknowledge("to g2");
 
-            Assert.Equal("open-c1", OnlineUser_DB.getOnlineUserId("open-asset"));
+            Assert.Equal(c1.Id, OnlineUser_DB.getOnlineUserId("open-asset"));
             Assert.Equal("online", OnlineUser_DB.getOnlineAssets("ORG-OPEN", "open-asset"));
-            Assert.Equal("open-p1,", OnlineUser_DB.getGroupOnlineConnectionIds("open-g1").ToString());
-            Assert.Equal("acknowledge(to g2)", Received("open-p1"));
-            Assert.Contains("connection established ---> connection id <open-p1> user <open-user> org <ORG-OPEN>", DayLog());
+            Assert.Equal(p1.Id + ",", OnlineUser_DB.getGroupOnlineConnectionIds("open-g1").ToString());
+            Assert.Equal("to g2", p1.Received(1));
+            Assert.Contains("connection established ---> connection id <" + p1.Id + "> user <open-user> org <ORG-OPEN>", DayLog());
 
             // A client passing another connection's id registers and joins groups as itself.
-            Hub("open-p2").openConnection_portal("open-c1", "open-user2", "ORG-OPEN", "open-g3", 8);
-            Assert.Equal("open-p2,", OnlineUser_DB.getGroupOnlineConnectionIds("open-g3").ToString());
+            p2.Call("openConnection_portal", c1.Id, "open-user2", "ORG-OPEN", "open-g3", 8);
+            Assert.Equal(p2.Id + ",", OnlineUser_DB.getGroupOnlineConnectionIds("open-g3").ToString());
         }
 
         [Fact]
         public void MessageTransferRoutesToTheUserTheGroupOrBoth()
         {
-            Hub("mt-a").openConnection("mt-a", "MT-A", "ORG-MT");
-            Hub("mt-b").openConnection("mt-b", "MT-B", "ORG-MT");
-            Hub("mt-u").openConnection_portal("mt-u", "mt-user", "ORG-MT", "MT-A", 1);
+            Client a = new Client(), b = new Client(), u = new Client();
+            a.Call("openConnection", a.Id, "MT-A", "ORG-MT");
+            b.Call("openConnection", b.Id, "MT-B", "ORG-MT");
+            u.Call("openConnection_portal", u.Id, "mt-user", "ORG-MT", "MT-A", 1);
 
-            Hub("mt-b").messageTransfer("mt-b", "MT-A", "one");
-            Hub("mt-a").messageTransfer("mt-a", "mt-user", "two");
-            Hub("mt-a").messageTransfer("mt-a", "MT-B", "three");
-            Assert.Null(Hub("mt-b").messageTransfer("mt-b", "mt-nobody", "four"));
+            b.Call("messageTransfer", b.Id, "MT-A", "one");
+            a.Call("messageTransfer", a.Id, "mt-user", "two");
+            a.Call("messageTransfer", a.Id, "MT-B", "three");
+            // To a user who is not online the hub returns no task, which SignalR reports as an error.
+            Assert.Throws<AggregateException>(() => b.Call("messageTransfer", b.Id, "mt-nobody", "four"));
 
-            Assert.Equal("acknowledge(one)", Received("mt-a"));
-            Assert.Equal("acknowledge(three)", Received("mt-b"));
-            Assert.Equal("acknowledge(two)|acknowledge(three)", Received("mt-u"));
-            Assert.Contains("MT-B (mt-b) -> unknown > four", DayLog());
+            Assert.Equal("one", a.Received(1));
+            Assert.Equal("three", b.Received(1));
+            Assert.Equal("two|three", u.Received(2));
+            Assert.Contains("MT-B (" + b.Id + ") -> unknown > four", DayLog());
 
             // The sender is the calling connection, not the id the client passes.
-            Hub("mt-b").messageTransfer("mt-a", "mt-nobody", "five");
-            Assert.Contains("MT-B (mt-b) -> unknown > five", DayLog());
+            Assert.Throws<AggregateException>(() => b.Call("messageTransfer", a.Id, "mt-nobody", "five"));
+            Assert.Contains("MT-B (" + b.Id + ") -> unknown > five", DayLog());
         }
 
         [Fact]
         public void FmsBroadcastReachesTheWholeGroupOrOnlyTheListedUsers()
         {
-            Hub("fms-1").openConnection_portal("fms-1", "fms-user1", "ORG-FMS", "fms-group", 101);
-            Hub("fms-2").openConnection_portal("fms-2", "fms-user2", "ORG-FMS", "fms-group", 102);
+            Client fms1 = new Client(), fms2 = new Client();
+            fms1.Call("openConnection_portal", fms1.Id, "fms-user1", "ORG-FMS", "fms-group", 101);
+            fms2.Call("openConnection_portal", fms2.Id, "fms-user2", "ORG-FMS", "fms-group", 102);
 
-            Hub("fms-1").messageTransfer_fms("fms-group", "all", new StringBuilder("101,102"));
-            Hub("fms-1").messageTransfer_fms("fms-group", "part", new StringBuilder("102"));
+            fms1.Call("messageTransfer_fms", "fms-group", "all", new StringBuilder("101,102"));
+            fms1.Call("messageTransfer_fms", "fms-group", "part", new StringBuilder("102"));
 
-            Assert.Equal("acknowledge(all)", Received("fms-1"));
-            Assert.Equal("acknowledge(all)|acknowledge(part)", Received("fms-2"));
+            Assert.Equal("all|part", fms2.Received(2));
+            Assert.Equal("all", fms1.Received(1));
         }
 
         [Fact]
         public void ClosingConnectionsRemovesUsersAndGroupMembership()
         {
-            Hub("close-c").openConnection("close-c", "close-asset", "ORG-CLOSE");
-            Hub("close-p").openConnection_portal("close-p", "close-user", "ORG-CLOSE", "close-group", 1);
+            Client c = new Client(), p = new Client(), stays = new Client();
+            c.Call("openConnection", c.Id, "close-asset", "ORG-CLOSE");
+            p.Call("openConnection_portal", p.Id, "close-user", "ORG-CLOSE", "close-group", 1);
+            stays.Call("openConnection_portal", stays.Id, "close-stays", "ORG-CLOSE", "close-group", 2);
 
-            Hub("close-c").closeConnection("close-c", "close-asset");
-            Hub("close-p").closeConnection_portal("close-p", "close-user", "close-group");
-            context.Clients.Group("close-group").acknowledge("after close");
+            c.Call("closeConnection", c.Id, "close-asset");
+            p.Call("closeConnection_portal", p.Id, "close-user", "close-group");
+            GlobalHost.ConnectionManager.GetHubContext<trinetra_HUB>().Clients.Group("close-group").acknowledge("after close");
 
+            Assert.Equal("after close", stays.Received(1));
             Assert.Equal("", OnlineUser_DB.getOnlineUserId("close-asset"));
-            Assert.Equal("", OnlineUser_DB.getOnlineUserName("close-p"));
-            Assert.Equal("", Received("close-p"));
-            Assert.Contains("connection closed ---> connection id <close-p> user <close-user>", DayLog());
+            Assert.Equal("", OnlineUser_DB.getOnlineUserName(p.Id));
+            Assert.Equal("", p.Received(0));
+            Assert.Contains("connection closed ---> connection id <" + p.Id + "> user <close-user>", DayLog());
         }
 
         [Fact]
         public void LiveTrackingFrameReachesTheGroupOfItsBoxIdAndIsNotQueued()
         {
-            Hub("live-p").openConnection_portal("live-p", "live-user", "ORG-LIVE", "7777", 1);
+            Client live = new Client();
+            live.Call("openConnection_portal", live.Id, "live-user", "ORG-LIVE", "7777", 1);
 
             Message[] queued = Parse35(Standard('R', 7777));
 
             Assert.Empty(queued);
-            Assert.StartsWith("acknowledge(seqN:1, boxID:7777, ", Received("live-p"));
-            Assert.Contains("msg:LiveTrackingMsg-025", Received("live-p"));
+            Assert.StartsWith("seqN:1, boxID:7777, ", live.Received(1));
+            Assert.Contains("msg:LiveTrackingMsg-025", live.Received(1));
             Assert.Contains("Live Tracking ---> 7777 > seqN:1, boxID:7777, ", DayLog());
         }
 
         [Fact]
         public void ConcurrentConnectionsKeepEveryRowAndLogLine()
         {
-            Parallel.For(0, 200, i => Hub("par-" + i).openConnection_portal("par-" + i, "par-user" + i, "ORG-PAR", "par-group", i));
+            Client[] clients = Enumerable.Range(0, 50).Select(i => new Client()).ToArray();
+            Task.WaitAll(clients.Select((client, i) => client.Invoke("openConnection_portal", client.Id, "par-user" + i, "ORG-PAR", "par-group", i)).ToArray());
 
             string log = DayLog();
-            for (int i = 0; i < 200; i++)
+            for (int i = 0; i < clients.Length; i++)
             {
-                Assert.Equal("par-user" + i, OnlineUser_DB.getOnlineUserName("par-" + i));
-                Assert.Contains("connection established ---> connection id <par-" + i + ">", log);
+                Assert.Equal("par-user" + i, OnlineUser_DB.getOnlineUserName(clients[i].Id));
+                Assert.Contains("connection established ---> connection id <" + clients[i].Id + ">", log);
             }
         }
 
@@ -139,22 +174,23 @@ namespace TP_DCL_Application.Tests
         {
             // A second login of the same user and org marks the first inactive; the next
             // openConnection removes it, and rows silent for 30 minutes.
-            Hub("reg-1").openConnection("reg-1", "reg-asset", "ORG-REG");
-            Hub("reg-2").openConnection("reg-2", "reg-asset", "ORG-REG");
-            Assert.Equal("reg-2", OnlineUser_DB.getOnlineUserId("reg-asset"));
-            Assert.Equal("", OnlineUser_DB.getOnlineUserName("reg-1"));
-            Hub("reg-silent").openConnection("reg-silent", "reg-silent", "ORG-REG");
-            Registry().Select("sConnectionId = 'reg-silent'")[0]["dCommunicationTime"] = DateTime.UtcNow.AddMinutes(-31).ToString();
-            Hub("reg-3").openConnection("reg-3", "reg-other", "ORG-REG");
-            Assert.Empty(Registry().Select("sConnectionId IN ('reg-1', 'reg-silent')"));
-            Assert.Equal("reg-2 : reg-asset,reg-3 : reg-other,", OnlineUser_DB.getOnlineAssets("ORG-REG", null));
+            Client r1 = new Client(), r2 = new Client(), silent = new Client(), r3 = new Client(), rp1 = new Client(), rp2 = new Client();
+            r1.Call("openConnection", r1.Id, "reg-asset", "ORG-REG");
+            r2.Call("openConnection", r2.Id, "reg-asset", "ORG-REG");
+            Assert.Equal(r2.Id, OnlineUser_DB.getOnlineUserId("reg-asset"));
+            Assert.Equal("", OnlineUser_DB.getOnlineUserName(r1.Id));
+            silent.Call("openConnection", silent.Id, "reg-silent", "ORG-REG");
+            Registry().Select("sConnectionId = '" + silent.Id + "'")[0]["dCommunicationTime"] = DateTime.UtcNow.AddMinutes(-31).ToString();
+            r3.Call("openConnection", r3.Id, "reg-other", "ORG-REG");
+            Assert.Empty(Registry().Select("sConnectionId IN ('" + r1.Id + "', '" + silent.Id + "')"));
+            Assert.Equal(r2.Id + " : reg-asset," + r3.Id + " : reg-other,", OnlineUser_DB.getOnlineAssets("ORG-REG", null));
             Assert.Equal("offline", OnlineUser_DB.getOnlineAssets("ORG-REG", "reg-silent"));
 
             // Portal users: connection ids by group and by user id list.
-            Hub("reg-p1").openConnection_portal("reg-p1", "reg-user1", "ORG-REG", "reg-group", 11);
-            Hub("reg-p2").openConnection_portal("reg-p2", "reg-user2", "ORG-REG", "reg-group", 12);
-            Assert.Equal("reg-p2,", OnlineUser_DB.getOnlineConnectionIds("reg-group", new StringBuilder("12")).ToString());
-            Assert.Equal("reg-p1,reg-p2,", OnlineUser_DB.getGroupOnlineConnectionIds("reg-group").ToString());
+            rp1.Call("openConnection_portal", rp1.Id, "reg-user1", "ORG-REG", "reg-group", 11);
+            rp2.Call("openConnection_portal", rp2.Id, "reg-user2", "ORG-REG", "reg-group", 12);
+            Assert.Equal(rp2.Id + ",", OnlineUser_DB.getOnlineConnectionIds("reg-group", new StringBuilder("12")).ToString());
+            Assert.Equal(rp1.Id + "," + rp2.Id + ",", OnlineUser_DB.getGroupOnlineConnectionIds("reg-group").ToString());
 
             // validateGroupUsers: 1 user (or nothing found), 2 group, 3 both.
             Assert.Equal(1, OnlineUser_DB.validateGroupUsers("reg-asset", "reg-other"));
