@@ -21,10 +21,10 @@ namespace TP_DCL_Application
         public static double Calculate_Distance_in_foot(double lat1, double lon1, double lat2, double lon2)
         {
             double cos = Math.Cos(lat1 / 57.3);
-            double temp = (float)(69.1 * (lat2 - lat1));
-            double temp2 = (float)(69.1 * (lon2 - lon1));
+            double latMiles = (float)(69.1 * (lat2 - lat1));
+            double lonMiles = (float)(69.1 * (lon2 - lon1));
 
-            return Math.Sqrt(temp * temp + temp2 * cos * (temp2 * cos)) * 5280;
+            return Math.Sqrt(latMiles * latMiles + lonMiles * cos * (lonMiles * cos)) * 5280;
         }
         #endregion
 

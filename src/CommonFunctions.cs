@@ -233,11 +233,11 @@ namespace TP_DCL_Application
             {
                 for (int i = 0; i < dataToBeParsed.Length; i++)
                 {
-                    uint DataInDecimal = Convert.ToUInt16(dataToBeParsed[i]);
-                    strDataToBeParsed[i] = CommonFunctions.ToBitArray(DataInDecimal);
+                    uint byteValue = Convert.ToUInt16(dataToBeParsed[i]);
+                    strDataToBeParsed[i] = CommonFunctions.ToBitArray(byteValue);
                     // Each byte becomes two upper-case hex digits plus a space; for example bytes
                     // 0x0A and 0xFF give "0A FF ".
-                    packetMessage.Append(DataInDecimal.ToString(String.Format("X{0}", 2)));
+                    packetMessage.Append(byteValue.ToString(String.Format("X{0}", 2)));
                     packetMessage.Append(" ");
                 }
             }

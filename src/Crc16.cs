@@ -15,8 +15,7 @@ namespace TP_DCL_Application
         public ushort ComputeChecksum(byte[] bytes)
         {
             ushort crc = 0;
-            // The loop index starts from crc, which is 0 here, so every byte is included.
-            for (int i = crc; i < bytes.Length; ++i)
+            for (int i = 0; i < bytes.Length; ++i)
             {
                 byte index = (byte)(crc ^ bytes[i]);
                 crc = (ushort)((crc >> 8) ^ table[index]);

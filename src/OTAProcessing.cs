@@ -58,20 +58,20 @@ namespace TP_DCL_Application
         /// XORs bytes 1 through Length-3, skipping the first byte and the last two. A result of 0
         /// means the frame is valid.
         /// </summary>
-        private ushort XorStrings(Byte[] binaryData, ushort xorString)  //XOR
+        private ushort XorStrings(Byte[] binaryData, ushort checksumByte)  //XOR
         {
-            ushort checkSumByte = 0;
+            ushort calculatedXor = 0;
 
             for (int i = 1; i < (binaryData.Length - 2); i++)
             {
-                checkSumByte = Convert.ToUInt16(checkSumByte ^ Convert.ToUInt16(binaryData[i]));
+                calculatedXor = Convert.ToUInt16(calculatedXor ^ Convert.ToUInt16(binaryData[i]));
             }
 
             // When the checksum byte is 0x40, computed values 0x00, 0x5B and 0x5D are also
             // accepted as valid.
-            if (xorString.Equals(0x40))
+            if (checksumByte.Equals(0x40))
             {
-                switch (checkSumByte)
+                switch (calculatedXor)
                 {
                     case (0x00):
                     case (0x5B):
@@ -81,7 +81,7 @@ namespace TP_DCL_Application
             }
 
             // Returns 0 on a match, otherwise the computed XOR against the checksum byte, which is nonzero.
-            return Convert.ToUInt16(checkSumByte ^ xorString);
+            return Convert.ToUInt16(calculatedXor ^ checksumByte);
         }
 
         
@@ -97,7 +97,7 @@ namespace TP_DCL_Application
                 checkSum ^= dataReceived[i];
             }
 
-            return checkSum == 0 ? true : false;
+            return checkSum == 0;
         }
 
         /// <summary>
@@ -113,9 +113,9 @@ namespace TP_DCL_Application
             {
                 for (int i = 0; i < dataToBeParsed.Length; i++)
                 {
-                    UInt32 DataInDecimal = Convert.ToUInt16(dataToBeParsed[i]);
-                    udpIn[i] = CommonFunctions.ToBitArray(DataInDecimal);
-                    packetMessage.Append(DataInDecimal.ToString(String.Format("X{0}", 2)));
+                    UInt32 byteValue = Convert.ToUInt16(dataToBeParsed[i]);
+                    udpIn[i] = CommonFunctions.ToBitArray(byteValue);
+                    packetMessage.Append(byteValue.ToString(String.Format("X{0}", 2)));
                     packetMessage.Append(" ");
                 }
             }

@@ -307,18 +307,18 @@ namespace TP_DCL_Application
 
             // tousername is checked against non-group user rows, while username is checked against
             // group names.
-            DataRow[] row0 = dtUser.Select("sName = '" + EscapeFilterValue(tousername) + "' AND bIsActive = 1 AND bIsGroup = 0");
-            DataRow[] rows = dtUser.Select("sGroupName = '" + EscapeFilterValue(username) + "' AND bIsActive = 1");
+            DataRow[] userRows = dtUser.Select("sName = '" + EscapeFilterValue(tousername) + "' AND bIsActive = 1 AND bIsGroup = 0");
+            DataRow[] groupRows = dtUser.Select("sGroupName = '" + EscapeFilterValue(username) + "' AND bIsActive = 1");
 
-            if (row0.Length > 0 && rows.Length > 0)
+            if (userRows.Length > 0 && groupRows.Length > 0)
             {
                 returnValue = 3;
             }
-            else if (row0.Length == 0 && rows.Length > 0)
+            else if (userRows.Length == 0 && groupRows.Length > 0)
             {
                 returnValue = 2;
             }
-            else if (row0.Length > 0 && rows.Length == 0)
+            else if (userRows.Length > 0 && groupRows.Length == 0)
             {
                 returnValue = 1;
             }

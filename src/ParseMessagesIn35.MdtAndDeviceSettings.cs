@@ -150,8 +150,8 @@ namespace TP_DCL_Application
             logFormat.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
             logFormat.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + protocolName + ", commMode:" + System.Configuration.ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
             logFormat.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:");
-            uint int6 = Convert.ToUInt32(udpIn[8], 2);
-            logFormat.Append("Reporting Interval=" + GetRptInterval(int6));
+            uint reportingInterval = Convert.ToUInt32(udpIn[8], 2);
+            logFormat.Append("Reporting Interval=" + GetRptInterval(reportingInterval));
             log.Info("MSG_IN : " + logFormat.ToString());
             deviceMessagePriority = MessagePriority.VeryLow;
             return logFormat;
@@ -202,13 +202,13 @@ namespace TP_DCL_Application
             logFormat.Append("IPAddress=" + Convert.ToByte(udpIn[27], 2).ToString() + "." + Convert.ToByte(udpIn[26], 2).ToString() + "." + Convert.ToByte(udpIn[25], 2).ToString() + "." + Convert.ToByte(udpIn[24], 2).ToString() + ";");
             logFormat.Append("Port=" + Convert.ToInt32(udpIn[29] + udpIn[28], 2) + ";");
             logFormat.Append("Channel=" + Convert.ToInt32(udpIn[30], 2) + ";");
-            uint int6 = Convert.ToUInt32(udpIn[33] + udpIn[32] + udpIn[31], 2);
-            logFormat.Append("Reporting Interval=" + ((int6 == 0) ? "Disabled" : (((int6 >= 30) && (int6 <= 86400)) ? CommonFunctions.GetDuration((int)(int6)) : "Reserved")) + ";");
+            uint reportingInterval = Convert.ToUInt32(udpIn[33] + udpIn[32] + udpIn[31], 2);
+            logFormat.Append("Reporting Interval=" + ((reportingInterval == 0) ? "Disabled" : (((reportingInterval >= 30) && (reportingInterval <= 86400)) ? CommonFunctions.GetDuration((int)(reportingInterval)) : "Reserved")) + ";");
             logFormat.Append("Speed Threshold=" + Convert.ToInt16(udpIn[38], 2) + ";");
             logFormat.Append("SensorMessages=" + udpIn[34] + ";");
             logFormat.Append("Turn Packet=" + udpIn[37][0] + ";Tamper=" + udpIn[37][1] + ";Speed Band=" + udpIn[37][2] + ";Live Track=" + udpIn[37][3] + ";Extended Idiling=" + udpIn[37][6] + ";Auto Arm=" + udpIn[37][7] + ";");
-            uint int9 = Convert.ToUInt32(udpIn[52] + udpIn[51], 2);
-            logFormat.Append((int9 == 0) ? "GeoFence=0;" : (((int9 > 100) && (int9 < 65535)) ? ("GeoFence=" + int9 + ";") : ""));
+            uint geoFence = Convert.ToUInt32(udpIn[52] + udpIn[51], 2);
+            logFormat.Append((geoFence == 0) ? "GeoFence=0;" : (((geoFence > 100) && (geoFence < 65535)) ? ("GeoFence=" + geoFence + ";") : ""));
             logFormat.Append("HB=" + Convert.ToByte(udpIn[53], 2) + ";");
             logFormat.Append("EB=" + Convert.ToByte(udpIn[54], 2) + ";");
             logFormat.Append("HA=" + Convert.ToByte(udpIn[55], 2) + ";");

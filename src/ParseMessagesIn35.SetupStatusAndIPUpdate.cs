@@ -16,7 +16,7 @@ namespace TP_DCL_Application
             StringBuilder logLine = new StringBuilder();
             logLine.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
             logLine.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
-            logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+            logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
             logLine.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + protocolName + ", commMode:" + System.Configuration.ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
             logLine.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:");
             StringBuilder tmpUDP = new StringBuilder();
@@ -64,7 +64,7 @@ namespace TP_DCL_Application
             StringBuilder logLine = new StringBuilder();            
             logLine.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
             logLine.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
-            logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+            logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
             logLine.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + protocolName + ", commMode:" + System.Configuration.ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
             logLine.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:");
             int geofenc_count = Convert.ToInt32(udpIn[8], 2);
@@ -86,7 +86,7 @@ namespace TP_DCL_Application
             StringBuilder logLine = new StringBuilder();
             logLine.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
             logLine.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
-            logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+            logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
             logLine.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + protocolName + ", commMode:" + System.Configuration.ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
             logLine.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:0, Param:");
             StringBuilder tmpUDP = new StringBuilder();
@@ -136,7 +136,7 @@ namespace TP_DCL_Application
             StringBuilder logLine = new StringBuilder();
             logLine.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
             logLine.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
-            logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+            logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
             logLine.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + protocolName + ", commMode:" + System.Configuration.ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
             logLine.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:");
             logLine.Append(udpIn[10].Substring(4, 4) + udpIn[11].Substring(4, 4));
@@ -207,12 +207,11 @@ namespace TP_DCL_Application
         private StringBuilder ParseIPAddress(char cmd)
         {
             StringBuilder logLine = new StringBuilder();
-            Message message = new Message();
             try
             {
                 logLine.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
                 logLine.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
-                logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+                logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
                 logLine.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + GetIPAddress(new string[] { udpIn[8], udpIn[9], udpIn[10], udpIn[11], udpIn[12], udpIn[13], udpIn[14], udpIn[15] }) + ", comm2:" + GetPortNo(new string[] { udpIn[16], udpIn[17], udpIn[18], udpIn[19] }) + ", protocolType:" + protocolName + ", commMode:" + System.Configuration.ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
                 logLine.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:9");
                 logLine.Append(", destinationIP:" + GetIPAddress(new string[] { udpIn[20], udpIn[21], udpIn[22], udpIn[23], udpIn[24], udpIn[25], udpIn[26], udpIn[27] }));
@@ -225,10 +224,6 @@ namespace TP_DCL_Application
             catch (Exception ex)
             {
                 log.ErrorFormat("Error in parsing the IP Packet : {0}", ex.Message);
-            }
-            finally
-            {
-                message = null;
             }
             return logLine;
         }
@@ -264,7 +259,7 @@ namespace TP_DCL_Application
             {
                 logLine.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
                 logLine.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
-                logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+                logLine.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
                 logLine.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + epSender.Address + ", comm2:" + epSender.Port + ", protocolType:" + protocolName + ", commMode:" + System.Configuration.ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
                 logLine.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:0");
                 logLine.Append(", Param:Nothing");

@@ -213,7 +213,7 @@ namespace TP_DCL_Application
         /// <summary>
         /// XOR of all bytes between the start byte and the checksum byte; 0 when it matches the checksum.
         /// </summary>
-        private ushort XorStrings(string[] binaryData, ushort xorString)
+        private ushort XorStrings(string[] binaryData, ushort checksumByte)
         {
             ushort calculatedXor = 0;
             // Skips index 0, the start byte, and the last two entries, the checksum and end byte.
@@ -224,12 +224,12 @@ namespace TP_DCL_Application
             }
 
             //checksum 0x40 is sent in place of 0x00, '[' and ']'
-            if (xorString == 64 && (calculatedXor == 0 || calculatedXor == 91 || calculatedXor == 93))
+            if (checksumByte == 64 && (calculatedXor == 0 || calculatedXor == 91 || calculatedXor == 93))
             {
                 return 0;
             }
 
-            if (System.Convert.ToUInt16(calculatedXor ^ xorString) == 0)
+            if (System.Convert.ToUInt16(calculatedXor ^ checksumByte) == 0)
             {
                 return 0;
             }
@@ -304,7 +304,7 @@ namespace TP_DCL_Application
         public void ParseData(byte[] packetData, IPEndPoint clientEndPoint, long seqNo, ILog log)
         {
 
-            StringBuilder returnString; ;
+            StringBuilder returnString;
             int ipBoxID = 0;
             char ipCmd = '[';
             returnString = new StringBuilder();
@@ -320,8 +320,6 @@ namespace TP_DCL_Application
                 this.log = log;
 
                 ParseToStringArray(dataInPacket, log);
-                // packetMessage is replaced on every ParseToStringArray call.
-                StringBuilder t_packetMessage = packetMessage;
 
                 log.Info("UDP_IN: " + remoteIP.ToString() + "<-" + epSender.Address.ToString() + "." + epSender.Port.ToString() + ":<" + packetMessage + ">");
 
@@ -334,8 +332,8 @@ namespace TP_DCL_Application
                     if (System.Convert.ToChar(System.Convert.ToUInt32(udpIn[0], 2)) == '[' && System.Convert.ToChar(System.Convert.ToUInt32(udpIn[udpIn.Length - 1], 2)) == ']')
                     {
 
-                        ushort xorString = System.Convert.ToUInt16(udpIn[udpIn.Length - 2], 2);
-                        ushort returnValue = XorStrings(udpIn, xorString);
+                        ushort checksumByte = System.Convert.ToUInt16(udpIn[udpIn.Length - 2], 2);
+                        ushort returnValue = XorStrings(udpIn, checksumByte);
 
 
                         // A 0x10 in byte 5 marks an ACK. An ACK is accepted whatever its checksum.
@@ -695,16 +693,15 @@ namespace TP_DCL_Application
                             // The record shows the computed XOR against the received checksum,
                             // both as hex.
                             deviceMessagePriority = MessagePriority.Lowest;
-                            StringBuilder temp = new StringBuilder();
-                            temp.Append("Reason:Invalid Checksum ");
-                            temp.Append(returnValue.ToString((string.Format("X{0}", 2))));
+                            StringBuilder reason = new StringBuilder();
+                            reason.Append("Reason:Invalid Checksum ");
+                            reason.Append(returnValue.ToString((string.Format("X{0}", 2))));
 
-                            temp.Append(" Vs ");
-                            temp.Append((System.Convert.ToInt32(xorString).ToString((string.Format("X{0}", 2)))));
+                            reason.Append(" Vs ");
+                            reason.Append((System.Convert.ToInt32(checksumByte).ToString((string.Format("X{0}", 2)))));
 
-                            returnString = FrameInvalidDataMessage(packetMessage, temp.ToString(), epSender);
+                            returnString = FrameInvalidDataMessage(packetMessage, reason.ToString(), epSender);
                             log.Error(returnString);
-                            temp = null;
 
                         }
 
@@ -722,10 +719,10 @@ namespace TP_DCL_Application
                     // For short packets the raw hex dump is appended directly after the reason,
                     // with no separator.
                     deviceMessagePriority = MessagePriority.Lowest;
-                    StringBuilder temp = new StringBuilder();
-                    temp.Append("Reason:Not According To RVLT Protocol Format");
-                    temp.Append(packetMessage);
-                    returnString = temp;
+                    StringBuilder reason = new StringBuilder();
+                    reason.Append("Reason:Not According To RVLT Protocol Format");
+                    reason.Append(packetMessage);
+                    returnString = reason;
                     log.Error(returnString);
 
 
@@ -739,9 +736,6 @@ namespace TP_DCL_Application
                 // Any exception while parsing becomes an invalid-data record at the lowest
                 // priority, instead of propagating to the receive loop.
                 deviceMessagePriority = MessagePriority.Lowest;
-                StringBuilder temp = new StringBuilder();
-                temp.Append("Reason:");
-                temp.Append(ex.Message);
                 log.Error(ex.Message);
                 returnString = FrameInvalidDataMessage(packetMessage, "Reason:" + ex.Message, epSender);
             }
@@ -791,7 +785,7 @@ namespace TP_DCL_Application
 
 
             syncblockData.Append("origTime:" + GetOriginDateTime(udp[25], udp[26], udp[27], udp[29], udp[28]) + ", "
-            + "recvTime:" + DateTime.Now.ToUniversalTime().ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+            + "recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
             syncblockData.Append("msg:" + messageCharacters[cmd].ToString() + ", "
                                 + "comm1:" + epSender.Address.ToString() + ", "
                                 + "comm2:" + epSender.Port.ToString() + ", "
@@ -853,7 +847,7 @@ namespace TP_DCL_Application
             syncblockData.Append("seqN:" + System.Convert.ToString(sequenceNo) + ", ");
             syncblockData.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
             syncblockData.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt")
-            + ", recvTime:" + DateTime.Now.ToUniversalTime().ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+            + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
             syncblockData.Append("msg:" + messageCharacters[cmd].ToString() + ", "
                                 + "comm1:" + epSender.Address.ToString() + ", "
                                 + "comm2:" + epSender.Port.ToString() + ", "
@@ -867,7 +861,7 @@ namespace TP_DCL_Application
             StringBuilder memory = new StringBuilder(this.packetMessage.ToString().Trim());
             // After Trim, each byte is three characters wide. Removing 24 characters drops the
             // first 8 bytes: the start byte, the six id bytes and the command byte.
-            memory.Remove(0, 24).ToString();
+            memory.Remove(0, 24);
             // Removing the last 5 characters drops the checksum and end byte ("CS 5D"), leaving
             // the dump with a trailing space.
             memory.Remove(memory.Length - 5, 5);
@@ -893,39 +887,39 @@ namespace TP_DCL_Application
             //Driver and Box details
             //Driver ID as HEX = 17 54 88 87 8C 86 9C 06
 
-            StringBuilder s = new StringBuilder();
-            s.Append("seqN:" + System.Convert.ToString(sequenceNo) + ", ");
-            s.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
-            s.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt")
-            + ", recvTime:" + DateTime.Now.ToUniversalTime().ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
-            s.Append("msg:" + messageCharacters[cmd].ToString() + ", "
+            StringBuilder dataToSend = new StringBuilder();
+            dataToSend.Append("seqN:" + System.Convert.ToString(sequenceNo) + ", ");
+            dataToSend.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
+            dataToSend.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt")
+            + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+            dataToSend.Append("msg:" + messageCharacters[cmd].ToString() + ", "
                                 + "comm1:" + epSender.Address.ToString() + ", "
                                 + "comm2:" + epSender.Port.ToString() + ", "
                                 + "protocolType:" + protocolName + ", "
                                 + "commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
             // Ignition is the last character of byte 8's bit string, taken as written ('0' or
             // '1').
-            s.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, Ignition:" + udpIn[8][7] + ", isArmed:0, priority:0, Odometer:0, Param:");
-            s.Append("iButton=" + ((udpIn[8][0] == '1') ? "Disconnected" : "Connected") + ";");
+            dataToSend.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, Ignition:" + udpIn[8][7] + ", isArmed:0, priority:0, Odometer:0, Param:");
+            dataToSend.Append("iButton=" + ((udpIn[8][0] == '1') ? "Disconnected" : "Connected") + ";");
             // The driver number comes from the five characters after the iButton flag in byte 8's
             // bit string.
-            s.Append("Driver Number=" + System.Convert.ToInt32(udpIn[8].Substring(1, 5), 2) + ";");
+            dataToSend.Append("Driver Number=" + System.Convert.ToInt32(udpIn[8].Substring(1, 5), 2) + ";");
             // Each of the eight id bytes becomes two lowercase hex digits. PadLeft keeps the
             // leading zeros, so the id is always 16 characters.
-            s.Append("Current Driver ID=" + System.Convert.ToString(System.Convert.ToInt32(udpIn[9], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[10], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[11], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[12], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[13], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[14], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[15], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[16], 2), 16).PadLeft(2, '0'));
-            s.Append(";Driver Current Status=" + ((udpIn[8][6] == '1') ? "IN" : "OUT") +";");
+            dataToSend.Append("Current Driver ID=" + System.Convert.ToString(System.Convert.ToInt32(udpIn[9], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[10], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[11], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[12], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[13], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[14], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[15], 2), 16).PadLeft(2, '0') + System.Convert.ToString(System.Convert.ToInt32(udpIn[16], 2), 16).PadLeft(2, '0'));
+            dataToSend.Append(";Driver Current Status=" + ((udpIn[8][6] == '1') ? "IN" : "OUT") +";");
             // Little-endian 32-bit values: byte 20 is the most significant. Convert.ToInt32 throws
             // if the top bit is set.
-            s.Append("Drive Duration=" + System.Convert.ToInt32(udpIn[20] + udpIn[19] + udpIn[18] + udpIn[17], 2).ToString() + ";");
-            s.Append("Drive Distance=" + System.Convert.ToInt32(udpIn[24] + udpIn[23] + udpIn[22] + udpIn[21], 2).ToString() + ";");
+            dataToSend.Append("Drive Duration=" + System.Convert.ToInt32(udpIn[20] + udpIn[19] + udpIn[18] + udpIn[17], 2).ToString() + ";");
+            dataToSend.Append("Drive Distance=" + System.Convert.ToInt32(udpIn[24] + udpIn[23] + udpIn[22] + udpIn[21], 2).ToString() + ";");
 
 
 
-            log.Info("MSG_IN : " + s.ToString());
+            log.Info("MSG_IN : " + dataToSend.ToString());
 
             deviceMessagePriority = MessagePriority.VeryLow;
 
-            return s;
+            return dataToSend;
         }
 
     }

@@ -198,9 +198,9 @@ namespace TP_DCL_Application
                 {
                     // A byte always fits, so these conversions cannot overflow. The value goes
                     // into a UInt32 because that is the type ToBitArray takes here.
-                    UInt32 dataPacket = Convert.ToUInt16(dataToBeParsed[i]);
-                    udpIn[i] = CommonFunctions.ToBitArray(dataPacket);
-                    packetMessage.Append(dataPacket.ToString("X2"));
+                    UInt32 byteValue = Convert.ToUInt16(dataToBeParsed[i]);
+                    udpIn[i] = CommonFunctions.ToBitArray(byteValue);
+                    packetMessage.Append(byteValue.ToString("X2"));
                     packetMessage.Append(" ");
                 }
             }
@@ -217,16 +217,16 @@ namespace TP_DCL_Application
         /// frame start and the checksum/end bytes. Example: for 5 entries, only indexes 1 and 2 are
         /// combined.
         /// </summary>
-        private UInt16 XorStrings(string[] binaryData, UInt16 xorString)
+        private UInt16 XorStrings(string[] binaryData, UInt16 checksumByte)
         {
             UInt16 result = 0;
             for (int i = 1; i < binaryData.Length - 2; i++)
             {
                 result = Convert.ToUInt16(result ^ Convert.ToUInt16(binaryData[i], 2));
             }
-            // When xorString is 0x40, a computed XOR of 0, 0x5B or 0x5D is reported as 0, the same
+            // When checksumByte is 0x40, a computed XOR of 0, 0x5B or 0x5D is reported as 0, the same
             // as a match.
-            switch (xorString)
+            switch (checksumByte)
             {
                 case 0x40:
                     switch (result)
@@ -240,9 +240,9 @@ namespace TP_DCL_Application
                 default:
                     break;
             }
-            // The result is 0 when it equals xorString, and otherwise the raw XOR. A caller can
+            // The result is 0 when it equals checksumByte, and otherwise the raw XOR. A caller can
             // therefore test for 0 to mean "checksum matches".
-            return (Convert.ToUInt16(result ^ xorString) == 0x00) ? Convert.ToUInt16(result ^ xorString) : result;
+            return (Convert.ToUInt16(result ^ checksumByte) == 0x00) ? Convert.ToUInt16(result ^ checksumByte) : result;
         }
 
         private StringBuilder GetLatOrLon_t(string byteValues, double directionSpec)
@@ -273,7 +273,7 @@ namespace TP_DCL_Application
                 double d = ((Convert.ToDouble(latOrLon.ToString().Substring(0, latOrLon.Length - 6)) + (Convert.ToDouble(latOrLon.ToString().Substring(latOrLon.Length - 6)) / 600000.000000)) * directionSpec);
                 // The format always has six decimals and at least one integer digit, so 0.5 prints
                 // as "0.500000".
-                latOrLon = new StringBuilder(Convert.ToDouble(d).ToString("###0.000000"));
+                latOrLon = new StringBuilder(d.ToString("###0.000000"));
             }
             return latOrLon;
         }
@@ -296,7 +296,7 @@ namespace TP_DCL_Application
                     {
                         log.Info("Faulty Device Count: " + dsFaultyDevices.Tables[0].Select("Boxid =" + Boxid).Length.ToString());
                         // Boxid is a long, so the Select filter text is always numeric.
-                        return ((dsFaultyDevices.Tables[0].Select("Boxid =" + Boxid).Length == 0) ? false : true);
+                        return dsFaultyDevices.Tables[0].Select("Boxid =" + Boxid).Length != 0;
                     }
                 }
 
@@ -336,7 +336,6 @@ namespace TP_DCL_Application
                 // Must run before udpIn[0] is read below. It replaces udpIn and packetMessage for
                 // this packet.
                 ParseToStringArray(dataInPacket, log);
-                StringBuilder dataPacket = this.packetMessage;
 
                 log.Info("TK_TCP_IN: " + remoteIP.ToString() + "<-" + epSender.Address.ToString() + "." + epSender.Port.ToString() + "->");
                 // A zero-length packet leaves udpIn empty. Reading udpIn[0] then throws and ends
@@ -392,8 +391,6 @@ namespace TP_DCL_Application
                 // Any failure while parsing sets the instance priority to Lowest.
                 // FrameInvalidDataMessage sets the same priority again.
                 deviceMessagePriority = System.Messaging.MessagePriority.Lowest;
-                errorPacket.Append("Reason:");
-                errorPacket.Append(ex.Message);
                 log.Error(ex.Message);
 
                 errorPacket = FrameInvalidDataMessage(packetMessage, "Reason:" + ex.Message, epSender);
@@ -406,20 +403,20 @@ namespace TP_DCL_Application
         /// then the high nibble. It starts from 0. The two low bytes of the result are swapped on
         /// return, so an internal value of 0x1234 returns as 0x3412.
         /// </summary>
-        private long ComputeCRC(byte[] val)
+        private long ComputeCRC(byte[] bytes)
         {
             long crcC = 0;   // initial value - 0x0000
 
             long pn, cn;
-            byte bval;
-            int val2;
+            byte byteValue;
+            int i;
 
-            for (val2 = 0; val2 < val.Length; val2++)
+            for (i = 0; i < bytes.Length; i++)
             {
-                bval = val[val2];
-                pn = (crcC ^ bval) & 0xF;
+                byteValue = bytes[i];
+                pn = (crcC ^ byteValue) & 0xF;
                 crcC = (crcC >> 4) ^ (pn * 23107);
-                cn = ((crcC ^ (bval >> 4)) & 0xF);
+                cn = ((crcC ^ (byteValue >> 4)) & 0xF);
                 crcC = (crcC >> 4) ^ (cn * 23107);
             }
             // Only the low 16 bits survive, because each half is cast to byte before shifting.
@@ -512,60 +509,60 @@ namespace TP_DCL_Application
             if (Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[20], 2) }) == "0" && Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[22], 2) }) == "2")
             {
                 cmd = '$';
-                StringBuilder errorPacket = new StringBuilder();
+                StringBuilder dataToSend = new StringBuilder();
                 try
                 {
 
-                    errorPacket.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
-                    errorPacket.Append("boxID:" + boxID);
+                    dataToSend.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
+                    dataToSend.Append("boxID:" + boxID);
                     // This format carries no device time or position, so both timestamps are the
                     // server's current UTC time, and lat/lon are sent as 0.
-                    errorPacket.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
-                    errorPacket.Append("msg:<#MessageType#>, comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + this.protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
+                    dataToSend.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+                    dataToSend.Append("msg:<#MessageType#>, comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + this.protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
 
                     String positionStatus = "0";
 
-                    errorPacket.Append("lat:0, ");
-                    errorPacket.Append("lon:0, ");
-                    errorPacket.Append("okGPS:" + positionStatus + ", speed:0, heading:0, snsMask:00000000, isArmed:0, priority:0");
-                    errorPacket.Append(", Param:");
+                    dataToSend.Append("lat:0, ");
+                    dataToSend.Append("lon:0, ");
+                    dataToSend.Append("okGPS:" + positionStatus + ", speed:0, heading:0, snsMask:00000000, isArmed:0, priority:0");
+                    dataToSend.Append(", Param:");
 
                     try
                     {
-                        errorPacket.Append("Charger Status=0;Battery Running Status=0;Odometer=<#Odo#>;Battery Status=000;SensorInfo1=0;SensorInfo2=0;");
-                        errorPacket.Append("MsgType=");
-                        errorPacket.Append("GPS" + ";");
+                        dataToSend.Append("Charger Status=0;Battery Running Status=0;Odometer=<#Odo#>;Battery Status=000;SensorInfo1=0;SensorInfo2=0;");
+                        dataToSend.Append("MsgType=");
+                        dataToSend.Append("GPS" + ";");
 
-                        errorPacket.Append("TransMode=");
+                        dataToSend.Append("TransMode=");
                         switch (Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[20], 2) }))
                         {
                             case "0":
-                                errorPacket.Append("HEART_BEAT_MESSAGE");
+                                dataToSend.Append("HEART_BEAT_MESSAGE");
                                 break;
                             case "2":
-                                errorPacket.Append("ACKNOWLEDGE_RECEIVED_MESSAGE");
+                                dataToSend.Append("ACKNOWLEDGE_RECEIVED_MESSAGE");
                                 break;
                             case "3":
-                                errorPacket.Append("ALARM_DETAIL_MESSAGE");
+                                dataToSend.Append("ALARM_DETAIL_MESSAGE");
                                 break;
                             case "4":
-                                errorPacket.Append("POWER_UP_RESTART_MESSAGE");
+                                dataToSend.Append("POWER_UP_RESTART_MESSAGE");
                                 break;
                         }
-                        errorPacket.Append(";Comm_mode=");
+                        dataToSend.Append(";Comm_mode=");
                         switch (Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[22], 2) }))
                         {
                             case "0":
-                                errorPacket.Append("SLEEP_MODE");
+                                dataToSend.Append("SLEEP_MODE");
                                 break;
                             case "1":
-                                errorPacket.Append("STANDBY_MODE");
+                                dataToSend.Append("STANDBY_MODE");
                                 break;
                             case "2":
-                                errorPacket.Append("Running_MODE");
+                                dataToSend.Append("Running_MODE");
                                 break;
                             case "3":
-                                errorPacket.Append("PERIODIC_MODE");
+                                dataToSend.Append("PERIODIC_MODE");
                                 break;
                         }
 
@@ -581,33 +578,33 @@ namespace TP_DCL_Application
                             switch (i)
                             {
                                 case 18:
-                                    errorPacket.Append(";GenVolt_LL=" + GetAscii(HexValuesSplit[i]));
+                                    dataToSend.Append(";GenVolt_LL=" + GetAscii(HexValuesSplit[i]));
                                     break;
                                 case 19:
-                                    errorPacket.Append(";GenVolt_LN=" + GetAscii(HexValuesSplit[i]));
+                                    dataToSend.Append(";GenVolt_LN=" + GetAscii(HexValuesSplit[i]));
                                     break;
                                 case 22:
-                                    errorPacket.Append(";Gen_Freq=" + GetAscii(HexValuesSplit[i]));
+                                    dataToSend.Append(";Gen_Freq=" + GetAscii(HexValuesSplit[i]));
                                     break;
                                 case 30:
-                                    errorPacket.Append(";Battery_Volt=" + GetAscii(HexValuesSplit[i]));
+                                    dataToSend.Append(";Battery_Volt=" + GetAscii(HexValuesSplit[i]));
                                     break;
                                 case 31:
-                                    errorPacket.Append(";Speed=" + GetAscii(HexValuesSplit[i]));
+                                    dataToSend.Append(";Speed=" + GetAscii(HexValuesSplit[i]));
                                     break;
                                 case 32:
-                                    errorPacket.Append(";OilPressure=" + GetAscii(HexValuesSplit[i]));
+                                    dataToSend.Append(";OilPressure=" + GetAscii(HexValuesSplit[i]));
                                     break;
                                 case 33:
-                                    errorPacket.Append(";CoolantTemp=" + GetAscii(HexValuesSplit[i]));
+                                    dataToSend.Append(";CoolantTemp=" + GetAscii(HexValuesSplit[i]));
                                     break;
 
                                 case 37:
-                                    errorPacket.Append(";GenCurrent=" + GetAscii(HexValuesSplit[i]));
+                                    dataToSend.Append(";GenCurrent=" + GetAscii(HexValuesSplit[i]));
                                     break;
                             }
                         }
-                        log.Info("parsedData" + errorPacket.ToString());
+                        log.Info("parsedData" + dataToSend.ToString());
                         
                     }
                     catch (Exception)
@@ -615,25 +612,25 @@ namespace TP_DCL_Application
                     }
 
                     // messageCharacters['$'] must exist; it is added in AddCommands.
-                    errorPacket.Replace("<#MessageType#>", messageCharacters[cmd].ToString());
+                    dataToSend.Replace("<#MessageType#>", messageCharacters[cmd].ToString());
                     // Any placeholder still left in the text is set to 0 before queuing, so
                     // consumers never receive "<#...#>" tokens.
-                    if (errorPacket.ToString().Contains("<#Odo#>"))
+                    if (dataToSend.ToString().Contains("<#Odo#>"))
                     {
-                        errorPacket.Replace("<#Odo#>", "0");
+                        dataToSend.Replace("<#Odo#>", "0");
                     }
-                    if (errorPacket.ToString().Contains("<#SStatus#>"))
+                    if (dataToSend.ToString().Contains("<#SStatus#>"))
                     {
-                        errorPacket.Replace("<#SStatus#>", "0");
+                        dataToSend.Replace("<#SStatus#>", "0");
                     }
-                    if (errorPacket.ToString().Contains("<#Idling#>"))
+                    if (dataToSend.ToString().Contains("<#Idling#>"))
                     {
-                        errorPacket.Replace("<#Idling#>", "0");
+                        dataToSend.Replace("<#Idling#>", "0");
                     }
                     this.deviceMessagePriority = System.Messaging.MessagePriority.VeryLow;
-                    if (errorPacket != null && !string.IsNullOrEmpty(boxID))
+                    if (dataToSend != null && !string.IsNullOrEmpty(boxID))
                     {
-                        CommonFunctions.LogMessageInQueue_TP(errorPacket.ToString(), this.deviceMessagePriority, epSender, log);
+                        CommonFunctions.LogMessageInQueue_TP(dataToSend.ToString(), this.deviceMessagePriority, epSender, log);
                     }
                 }
                 catch (Exception ex)
@@ -682,19 +679,19 @@ namespace TP_DCL_Application
             if (Convert.ToInt32(udpIn[8], 2) == 12)
             {
                 cmd = '%';
-                StringBuilder errorPacket = new StringBuilder();
-                errorPacket.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
+                StringBuilder dataToSend = new StringBuilder();
+                dataToSend.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
                 boxID = OnlineDeviceIDs.getOnlineDeviceID(oCommIP.Address.ToString());
-                errorPacket.Append("boxID:" + boxID);
-                errorPacket.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
-                errorPacket.Append("msg:<#MessageType#>, comm1:" + epSender.Address + ", comm2:" + epSender.Port + ", protocolType:" + this.protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
+                dataToSend.Append("boxID:" + boxID);
+                dataToSend.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+                dataToSend.Append("msg:<#MessageType#>, comm1:" + epSender.Address + ", comm2:" + epSender.Port + ", protocolType:" + this.protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
 
-                errorPacket.Append("lat:" + "0" + ", ");
-                errorPacket.Append("lon:" + "0" + ", ");
-                errorPacket.Append("okGPS:0, ");
-                errorPacket.Append("speed:0, heading:0, snsMask:0, isArmed:0, priority:0");
+                dataToSend.Append("lat:" + "0" + ", ");
+                dataToSend.Append("lon:" + "0" + ", ");
+                dataToSend.Append("okGPS:0, ");
+                dataToSend.Append("speed:0, heading:0, snsMask:0, isArmed:0, priority:0");
 
-                errorPacket.Append(", Param:");
+                dataToSend.Append(", Param:");
 
                 string dataParam = string.Empty;
 
@@ -703,13 +700,13 @@ namespace TP_DCL_Application
                     dataParam += Convert.ToChar(Convert.ToUInt32(udpIn[i], 2)).ToString();
                 }
 
-                errorPacket.Append(dataParam);
+                dataToSend.Append(dataParam);
 
-                errorPacket = errorPacket.Replace("<#MessageType#>", "Send Box Status-022");
+                dataToSend = dataToSend.Replace("<#MessageType#>", "Send Box Status-022");
                 this.deviceMessagePriority = System.Messaging.MessagePriority.VeryLow;
                 if (!string.IsNullOrEmpty(boxID))
                 {
-                    CommonFunctions.LogMessageInQueue_TP(errorPacket.ToString(), this.deviceMessagePriority, epSender, log);
+                    CommonFunctions.LogMessageInQueue_TP(dataToSend.ToString(), this.deviceMessagePriority, epSender, log);
                 }
             }
             else
@@ -722,7 +719,7 @@ namespace TP_DCL_Application
                 for (int i = 0; i < packetNoOfTimesDataSent; i++)
                 {
                     cmd = '$';
-                    StringBuilder errorPacket = new StringBuilder();
+                    StringBuilder dataToSend = new StringBuilder();
                     try
                     {
                         // Example of little-endian assembly: byte 84 = 0x10 and byte 85 = 0x01
@@ -731,10 +728,10 @@ namespace TP_DCL_Application
                         odometerReading = Convert.ToInt32(udpIn[86], 2);
                         speedDistance = Convert.ToInt32(udpIn[85] + udpIn[84], 2);
                         speed = Convert.ToInt32(udpIn[82], 2);
-                        errorPacket.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
-                        errorPacket.Append("boxID:" + boxID);
-                        errorPacket.Append(", origTime:" + GetOriginDateTime(udpIn[67], udpIn[68], udpIn[69], udpIn[70], udpIn[71]) + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
-                        errorPacket.Append("msg:<#MessageType#>, comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + this.protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
+                        dataToSend.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
+                        dataToSend.Append("boxID:" + boxID);
+                        dataToSend.Append(", origTime:" + GetOriginDateTime(udpIn[67], udpIn[68], udpIn[69], udpIn[70], udpIn[71]) + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+                        dataToSend.Append("msg:<#MessageType#>, comm1:" + epSender.Address.ToString() + ", comm2:" + epSender.Port.ToString() + ", protocolType:" + this.protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
                         
 
                         string latitude = string.Empty;
@@ -754,15 +751,15 @@ namespace TP_DCL_Application
                         // Latitude is the 4 bytes at 73 to 76. Character 6 of status byte 94 equal
                         // to "1" gives +1, otherwise -1.
                         latitude = GetLatOrLon((udpIn[76] + udpIn[75] + udpIn[74] + udpIn[73]), (udpIn[94][6].ToString() == "1" ? (latitudeDirectionSpec * -1) : latitudeDirectionSpec)).ToString();
-                        errorPacket.Append("lat:" + latitude + ", ");
+                        dataToSend.Append("lat:" + latitude + ", ");
                         // Longitude is the 4 bytes at 77 to 80. The sign rule is the reverse of
                         // latitude's: character 5 equal to "1" gives -1, otherwise +1.
                         longitude = GetLatOrLon((udpIn[80] + udpIn[79] + udpIn[78] + udpIn[77]), (udpIn[94][5].ToString() == "1" ? longitudeDirectionSpec: (longitudeDirectionSpec * -1))).ToString();
-                        errorPacket.Append("lon:" + longitude + ", ");
-                        errorPacket.Append("okGPS:" + okGPS + ", speed:" + speed.ToString() + ", heading:" + speedDistance.ToString() + ", snsMask:00000000, isArmed:0, priority:0");
-                        errorPacket.Append(", Param:");
+                        dataToSend.Append("lon:" + longitude + ", ");
+                        dataToSend.Append("okGPS:" + okGPS + ", speed:" + speed.ToString() + ", heading:" + speedDistance.ToString() + ", snsMask:00000000, isArmed:0, priority:0");
+                        dataToSend.Append(", Param:");
 
-                        log.Info("TP [" + i.ToString() + "] SP 2 : " + errorPacket.ToString());
+                        log.Info("TP [" + i.ToString() + "] SP 2 : " + dataToSend.ToString());
 
                         try
                         {
@@ -780,145 +777,135 @@ namespace TP_DCL_Application
                                 if (ioValue.ToString() == "7" || ioValue.ToString() == "8")
                                 {
                                     cmd = 'S';
-                                    errorPacket.Append("SENSOR_NUM=3;SENSOR_STATUS=<#SStatus#>;Charger Status=0;Battery Running Status=0;Odometer=<#Odo#>;Battery Status=000;SensorInfo1=0;SensorInfo2= 0;");
+                                    dataToSend.Append("SENSOR_NUM=3;SENSOR_STATUS=<#SStatus#>;Charger Status=0;Battery Running Status=0;Odometer=<#Odo#>;Battery Status=000;SensorInfo1=0;SensorInfo2= 0;");
                                 }
                                 else if (ioValue.ToString() == "13")
                                 {
                                     cmd = 'b';
-                                    errorPacket.Append("<#HBA#>:1; Odometer=<#Odo#>;speed1=0;");
+                                    dataToSend.Append("<#HBA#>:1; Odometer=<#Odo#>;speed1=0;");
                                 }
                                 else
                                 {
                                     cmd = '$';
-                                    errorPacket.Append("Charger Status=0;Battery Running Status=0;Odometer=<#Odo#>;Battery Status=000;SensorInfo1=0;SensorInfo2=0;");
+                                    dataToSend.Append("Charger Status=0;Battery Running Status=0;Odometer=<#Odo#>;Battery Status=000;SensorInfo1=0;SensorInfo2=0;");
                                 }
-                                errorPacket.Append("MsgType=");
-                                errorPacket.Append(IOProperties[ioValue.ToString()].ToString() + ";");
+                                dataToSend.Append("MsgType=");
+                                dataToSend.Append(IOProperties[ioValue.ToString()].ToString() + ";");
                             }
                             else
                             {
-                                errorPacket.Append("Charger Status=0;Battery Running Status=0;Odometer=<#Odo#>;Battery Status=000;SensorInfo1=0;SensorInfo2=0;");
-                                errorPacket.Append("MsgType=");
-                                errorPacket.Append("GPS" + ";");
+                                dataToSend.Append("Charger Status=0;Battery Running Status=0;Odometer=<#Odo#>;Battery Status=000;SensorInfo1=0;SensorInfo2=0;");
+                                dataToSend.Append("MsgType=");
+                                dataToSend.Append("GPS" + ";");
                             }
 
-                            errorPacket.Append("Header=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[2], 2), Convert.ToByte(udpIn[3], 2), Convert.ToByte(udpIn[4], 2), Convert.ToByte(udpIn[5], 2), Convert.ToByte(udpIn[6], 2) }));
-                            errorPacket.Append(";VendorID=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[8], 2), Convert.ToByte(udpIn[9], 2), Convert.ToByte(udpIn[10], 2), Convert.ToByte(udpIn[11], 2), Convert.ToByte(udpIn[12], 2), Convert.ToByte(udpIn[13], 2) }));
-                            errorPacket.Append(";Version=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[15], 2), Convert.ToByte(udpIn[16], 2), Convert.ToByte(udpIn[17], 2), Convert.ToByte(udpIn[18], 2), Convert.ToByte(udpIn[19], 2), Convert.ToByte(udpIn[20], 2) }));
-                            errorPacket.Append(";PacketStatus=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[22], 2) }));
-                            errorPacket.Append(";VehicleNumber=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[40], 2), Convert.ToByte(udpIn[41], 2), Convert.ToByte(udpIn[42], 2), Convert.ToByte(udpIn[43], 2), Convert.ToByte(udpIn[44], 2), Convert.ToByte(udpIn[45], 2), Convert.ToByte(udpIn[46], 2), Convert.ToByte(udpIn[47], 2), Convert.ToByte(udpIn[48], 2), Convert.ToByte(udpIn[49], 2) }));
-                            errorPacket.Append(";Operator=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[51], 2), Convert.ToByte(udpIn[52], 2), Convert.ToByte(udpIn[53], 2), Convert.ToByte(udpIn[54], 2), Convert.ToByte(udpIn[55], 2), Convert.ToByte(udpIn[56], 2), Convert.ToByte(udpIn[57], 2), Convert.ToByte(udpIn[58], 2), Convert.ToByte(udpIn[59], 2), Convert.ToByte(udpIn[60], 2) }));
-                            errorPacket.Append(";PacketType=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[62], 2), Convert.ToByte(udpIn[63], 2) }));
+                            dataToSend.Append("Header=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[2], 2), Convert.ToByte(udpIn[3], 2), Convert.ToByte(udpIn[4], 2), Convert.ToByte(udpIn[5], 2), Convert.ToByte(udpIn[6], 2) }));
+                            dataToSend.Append(";VendorID=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[8], 2), Convert.ToByte(udpIn[9], 2), Convert.ToByte(udpIn[10], 2), Convert.ToByte(udpIn[11], 2), Convert.ToByte(udpIn[12], 2), Convert.ToByte(udpIn[13], 2) }));
+                            dataToSend.Append(";Version=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[15], 2), Convert.ToByte(udpIn[16], 2), Convert.ToByte(udpIn[17], 2), Convert.ToByte(udpIn[18], 2), Convert.ToByte(udpIn[19], 2), Convert.ToByte(udpIn[20], 2) }));
+                            dataToSend.Append(";PacketStatus=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[22], 2) }));
+                            dataToSend.Append(";VehicleNumber=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[40], 2), Convert.ToByte(udpIn[41], 2), Convert.ToByte(udpIn[42], 2), Convert.ToByte(udpIn[43], 2), Convert.ToByte(udpIn[44], 2), Convert.ToByte(udpIn[45], 2), Convert.ToByte(udpIn[46], 2), Convert.ToByte(udpIn[47], 2), Convert.ToByte(udpIn[48], 2), Convert.ToByte(udpIn[49], 2) }));
+                            dataToSend.Append(";Operator=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[51], 2), Convert.ToByte(udpIn[52], 2), Convert.ToByte(udpIn[53], 2), Convert.ToByte(udpIn[54], 2), Convert.ToByte(udpIn[55], 2), Convert.ToByte(udpIn[56], 2), Convert.ToByte(udpIn[57], 2), Convert.ToByte(udpIn[58], 2), Convert.ToByte(udpIn[59], 2), Convert.ToByte(udpIn[60], 2) }));
+                            dataToSend.Append(";PacketType=" + Encoding.ASCII.GetString(new byte[] { Convert.ToByte(udpIn[62], 2), Convert.ToByte(udpIn[63], 2) }));
 
 
 
                             // The ignition state is character 4 of status byte 94. It fills the
                             // "<#SStatus#>" placeholder that only the ignition branch adds; for
                             // other records this replace does nothing.
-                            errorPacket = errorPacket.Replace("<#SStatus#>", Convert.ToInt32(udpIn[94].Substring(4, 1), 2) == 0 ? "OFF" : "ON");
-                            errorPacket.Append(";Emrstatus=" + (Convert.ToInt32(udpIn[94].Substring(3, 1), 2) == 0 ? "OFF" : "ON"));
-                            errorPacket.Append(";MainPwrstatus=" + (Convert.ToInt32(udpIn[94].Substring(2, 1), 2) == 0 ?  "Vehicle Battery disconnected " : "Vehicle Battery reconnected"));
-                            errorPacket.Append(";Altitude=" + Convert.ToInt32(udpIn[86], 2).ToString());
-                            errorPacket.Append(";NoofSatellites=" + Convert.ToInt32(udpIn[88], 2).ToString());
+                            dataToSend = dataToSend.Replace("<#SStatus#>", Convert.ToInt32(udpIn[94].Substring(4, 1), 2) == 0 ? "OFF" : "ON");
+                            dataToSend.Append(";Emrstatus=" + (Convert.ToInt32(udpIn[94].Substring(3, 1), 2) == 0 ? "OFF" : "ON"));
+                            dataToSend.Append(";MainPwrstatus=" + (Convert.ToInt32(udpIn[94].Substring(2, 1), 2) == 0 ?  "Vehicle Battery disconnected " : "Vehicle Battery reconnected"));
+                            dataToSend.Append(";Altitude=" + Convert.ToInt32(udpIn[86], 2).ToString());
+                            dataToSend.Append(";NoofSatellites=" + Convert.ToInt32(udpIn[88], 2).ToString());
 
-                            int h1;
-                            Decimal h2;
+                            int wholePart;
+                            Decimal fixedPointValue;
                             // Fixed-point pattern used below: one byte holds the whole part, and
                             // one nibble holds the hundredths. Example: byte 90 = 1 and the high
                             // nibble of byte 91 = 5 give 1.05. A nibble can only reach 15, so the
                             // fraction is always 0.00 to 0.15.
-                            h1 = Convert.ToInt32(udpIn[90], 2);
+                            wholePart = Convert.ToInt32(udpIn[90], 2);
 
                             // Byte 91 is shared. Its first four characters are the Pdope fraction,
                             // and its last four are the hdope fraction.
-                            h2 = Convert.ToInt32(udpIn[91].Substring(0, 4), 2) / 100.0M;
-                            h2 += h1;
-                            errorPacket.Append(";Pdope=" + h2.ToString());
+                            fixedPointValue = Convert.ToInt32(udpIn[91].Substring(0, 4), 2) / 100.0M;
+                            fixedPointValue += wholePart;
+                            dataToSend.Append(";Pdope=" + fixedPointValue.ToString());
 
 
-                            h2 = 0;
-                            h1 = 0;
-                            h1 = Convert.ToInt32(udpIn[92], 2);
+                            wholePart = Convert.ToInt32(udpIn[92], 2);
 
-                            h2 = Convert.ToInt32(udpIn[91].Substring(4), 2) / 100.0M;
-                            h2 += h1;
-                            errorPacket.Append(";hdope=" + h2.ToString());
+                            fixedPointValue = Convert.ToInt32(udpIn[91].Substring(4), 2) / 100.0M;
+                            fixedPointValue += wholePart;
+                            dataToSend.Append(";hdope=" + fixedPointValue.ToString());
 
-                            h2 = 0;
-                            h1 = 0;
-                            h1 = Convert.ToInt32(udpIn[96], 2);
-                            h2 = Convert.ToInt32(udpIn[97].Substring(0, 4), 2) / 100.0M;
-                            h2 += h1;
-                            errorPacket.Append(";MainVoltage=" + h2.ToString());
+                            wholePart = Convert.ToInt32(udpIn[96], 2);
+                            fixedPointValue = Convert.ToInt32(udpIn[97].Substring(0, 4), 2) / 100.0M;
+                            fixedPointValue += wholePart;
+                            dataToSend.Append(";MainVoltage=" + fixedPointValue.ToString());
 
-                            h2 = 0;
-                            h1 = 0;
-                            h1 = Convert.ToInt32(udpIn[98], 2);
-                            h2 = Convert.ToInt32(udpIn[97].Substring(4), 2) / 100.0M;
-                            h2 += h1;
-                            errorPacket.Append(";InternalVoltage=" + h2.ToString());
+                            wholePart = Convert.ToInt32(udpIn[98], 2);
+                            fixedPointValue = Convert.ToInt32(udpIn[97].Substring(4), 2) / 100.0M;
+                            fixedPointValue += wholePart;
+                            dataToSend.Append(";InternalVoltage=" + fixedPointValue.ToString());
 
-                            errorPacket.Append(";DigIN=" + Convert.ToInt32(udpIn[85].Substring(0, 4), 2).ToString());
-                            errorPacket.Append(";DigOUT=" + (Convert.ToInt32(udpIn[84].Substring(4), 2) == 0 ? "Disable" : "Enable"));
+                            dataToSend.Append(";DigIN=" + Convert.ToInt32(udpIn[85].Substring(0, 4), 2).ToString());
+                            dataToSend.Append(";DigOUT=" + (Convert.ToInt32(udpIn[84].Substring(4), 2) == 0 ? "Disable" : "Enable"));
 
-                            h2 = 0;
-                            h1 = 0;
-                            h1 = Convert.ToInt32(udpIn[102], 2);
-                            h2 = Convert.ToInt32(udpIn[103].Substring(0, 4), 2) / 100.0M;
-                            h2 += h1;
-                            errorPacket.Append(";AnalogIN1=" + h2.ToString());
+                            wholePart = Convert.ToInt32(udpIn[102], 2);
+                            fixedPointValue = Convert.ToInt32(udpIn[103].Substring(0, 4), 2) / 100.0M;
+                            fixedPointValue += wholePart;
+                            dataToSend.Append(";AnalogIN1=" + fixedPointValue.ToString());
 
-                            h2 = 0;
-                            h1 = 0;
-                            h1 = Convert.ToInt32(udpIn[104], 2);
-                            h2 = Convert.ToInt32(udpIn[103].Substring(4), 2) / 100.0M;
-                            h2 += h1;
-                            errorPacket.Append(";AnalogIN2=" + h2.ToString());
+                            wholePart = Convert.ToInt32(udpIn[104], 2);
+                            fixedPointValue = Convert.ToInt32(udpIn[103].Substring(4), 2) / 100.0M;
+                            fixedPointValue += wholePart;
+                            dataToSend.Append(";AnalogIN2=" + fixedPointValue.ToString());
 
 
 
-                            errorPacket.Append(";GSMSignalStrength=" + Convert.ToInt32(udpIn[106], 2).ToString());
+                            dataToSend.Append(";GSMSignalStrength=" + Convert.ToInt32(udpIn[106], 2).ToString());
                             // The cell fields are 2-byte little-endian values. The single bytes
                             // between them, at 106, 122, 128, 134 and 140, are signal strengths.
-                            errorPacket.Append(";MCC=" + Convert.ToInt32(udpIn[109] + udpIn[108], 2).ToString());
-                            errorPacket.Append(";MNC=" + Convert.ToInt32(udpIn[112] + udpIn[111], 2).ToString());
-                            errorPacket.Append(";LAC=" + Convert.ToInt32(udpIn[114] + udpIn[113], 2).ToString());
-                            errorPacket.Append(";CellID=" + Convert.ToInt32(udpIn[116] + udpIn[115], 2).ToString());
-                            errorPacket.Append(";CellID1=" + Convert.ToInt32(udpIn[119] + udpIn[118], 2).ToString());
-                            errorPacket.Append(";LAC1=" + Convert.ToInt32(udpIn[121] + udpIn[120], 2).ToString());
-                            errorPacket.Append(";GSMSignalStrength1=" + Convert.ToInt32(udpIn[122], 2).ToString());
-                            errorPacket.Append(";CellID2=" + Convert.ToInt32(udpIn[125] + udpIn[124], 2).ToString());
-                            errorPacket.Append(";LAC2=" + Convert.ToInt32(udpIn[127] + udpIn[126], 2).ToString());
-                            errorPacket.Append(";GSMSignalStrength2=" + Convert.ToInt32(udpIn[128], 2).ToString());
-                            errorPacket.Append(";CellID3=" + Convert.ToInt32(udpIn[131] + udpIn[130], 2).ToString());
-                            errorPacket.Append(";LAC3=" + Convert.ToInt32(udpIn[133] + udpIn[132], 2).ToString());
-                            errorPacket.Append(";GSMSignalStrength3=" + Convert.ToInt32(udpIn[134], 2).ToString());
-                            errorPacket.Append(";CellID4=" + Convert.ToInt32(udpIn[137] + udpIn[136], 2).ToString());
-                            errorPacket.Append(";LAC4=" + Convert.ToInt32(udpIn[139] + udpIn[138], 2).ToString());
-                            errorPacket.Append(";GSMSignalStrength4=" + Convert.ToInt32(udpIn[140], 2).ToString() + ";");
+                            dataToSend.Append(";MCC=" + Convert.ToInt32(udpIn[109] + udpIn[108], 2).ToString());
+                            dataToSend.Append(";MNC=" + Convert.ToInt32(udpIn[112] + udpIn[111], 2).ToString());
+                            dataToSend.Append(";LAC=" + Convert.ToInt32(udpIn[114] + udpIn[113], 2).ToString());
+                            dataToSend.Append(";CellID=" + Convert.ToInt32(udpIn[116] + udpIn[115], 2).ToString());
+                            dataToSend.Append(";CellID1=" + Convert.ToInt32(udpIn[119] + udpIn[118], 2).ToString());
+                            dataToSend.Append(";LAC1=" + Convert.ToInt32(udpIn[121] + udpIn[120], 2).ToString());
+                            dataToSend.Append(";GSMSignalStrength1=" + Convert.ToInt32(udpIn[122], 2).ToString());
+                            dataToSend.Append(";CellID2=" + Convert.ToInt32(udpIn[125] + udpIn[124], 2).ToString());
+                            dataToSend.Append(";LAC2=" + Convert.ToInt32(udpIn[127] + udpIn[126], 2).ToString());
+                            dataToSend.Append(";GSMSignalStrength2=" + Convert.ToInt32(udpIn[128], 2).ToString());
+                            dataToSend.Append(";CellID3=" + Convert.ToInt32(udpIn[131] + udpIn[130], 2).ToString());
+                            dataToSend.Append(";LAC3=" + Convert.ToInt32(udpIn[133] + udpIn[132], 2).ToString());
+                            dataToSend.Append(";GSMSignalStrength3=" + Convert.ToInt32(udpIn[134], 2).ToString());
+                            dataToSend.Append(";CellID4=" + Convert.ToInt32(udpIn[137] + udpIn[136], 2).ToString());
+                            dataToSend.Append(";LAC4=" + Convert.ToInt32(udpIn[139] + udpIn[138], 2).ToString());
+                            dataToSend.Append(";GSMSignalStrength4=" + Convert.ToInt32(udpIn[140], 2).ToString() + ";");
                         }
                         catch (Exception)
                         {
                         }
                         // The message type is replaced only now, because cmd can change inside the
                         // IO branch above.
-                        errorPacket.Replace("<#MessageType#>", messageCharacters[cmd].ToString());
-                        if (errorPacket.ToString().Contains("<#Odo#>"))
+                        dataToSend.Replace("<#MessageType#>", messageCharacters[cmd].ToString());
+                        if (dataToSend.ToString().Contains("<#Odo#>"))
                         {
-                            errorPacket.Replace("<#Odo#>", "0");
+                            dataToSend.Replace("<#Odo#>", "0");
                         }
-                        if (errorPacket.ToString().Contains("<#SStatus#>"))
+                        if (dataToSend.ToString().Contains("<#SStatus#>"))
                         {
-                            errorPacket.Replace("<#SStatus#>", "0");
+                            dataToSend.Replace("<#SStatus#>", "0");
                         }
-                        if (errorPacket.ToString().Contains("<#Idling#>"))
+                        if (dataToSend.ToString().Contains("<#Idling#>"))
                         {
-                            errorPacket.Replace("<#Idling#>", "0");
+                            dataToSend.Replace("<#Idling#>", "0");
                         }
                         this.deviceMessagePriority = System.Messaging.MessagePriority.VeryLow;
                         // The record is queued only when boxID is non-empty. It always goes out at
                         // VeryLow priority.
-                        if (errorPacket != null && !string.IsNullOrEmpty(boxID))
+                        if (dataToSend != null && !string.IsNullOrEmpty(boxID))
                         {
                             // The sender is registered under its IMEI, so a later box-status packet
                             // from the same address carries that IMEI.
@@ -927,7 +914,7 @@ namespace TP_DCL_Application
                                 OnlineDeviceIDs.AddOnlineDevices(boxID, oCommIP.Address.ToString(), oCommIP.Port.ToString());
                             else
                                 OnlineDeviceIDs.UpdateOnlineDevices(boxID, oCommIP.Address.ToString(), oCommIP.Port.ToString());
-                            CommonFunctions.LogMessageInQueue_TP(errorPacket.ToString(), this.deviceMessagePriority, epSender, log);
+                            CommonFunctions.LogMessageInQueue_TP(dataToSend.ToString(), this.deviceMessagePriority, epSender, log);
                         }
                     }
                     catch (Exception ex)
@@ -973,30 +960,26 @@ namespace TP_DCL_Application
         /// </summary>
         private StringBuilder ParseIPAddress(char cmd)
         {
-            StringBuilder errorPacket = new StringBuilder();
-            Message msgqueueMessage = new Message();
+            StringBuilder dataToSend = new StringBuilder();
             try
             {
-                errorPacket.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
-                errorPacket.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
-                errorPacket.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
-                errorPacket.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + GetIPAddress(new[] { udpIn[8], udpIn[9], udpIn[10], udpIn[11], udpIn[12], udpIn[13], udpIn[14], udpIn[15] }) + ", comm2:" + GetPortNo(new[] { udpIn[16], udpIn[17], udpIn[18], udpIn[19] }) + ", protocolType:" + this.protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
-                errorPacket.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:9");
-                errorPacket.Append(", destinationIP:" + GetIPAddress(new[] { udpIn[20], udpIn[21], udpIn[22], udpIn[23], udpIn[24], udpIn[25], udpIn[26], udpIn[27] }));
-                errorPacket.Append(":");
-                errorPacket.Append(GetPortNo(new[] { udpIn[28], udpIn[29], udpIn[30], udpIn[31] }));
-                errorPacket.Append(", Param:IPReason=" + Convert.ToInt16(udpIn[32], 2) + ";Modem Signal Strength=" + Convert.ToUInt16(udpIn[33], 2));
-                log.Info("MSG_IN : " + errorPacket.ToString());
+                dataToSend.Append("seqN:" + Convert.ToString(sequenceNo) + ", ");
+                dataToSend.Append("boxID:" + GetDeviceIDForCommandByte7(udpIn[1], udpIn[2], udpIn[3], udpIn[4], udpIn[5], udpIn[6]));
+                dataToSend.Append(", origTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", recvTime:" + DateTime.Now.ToUniversalTime().ToString("dd/MM/yyyy hh:mm:ss tt") + ", ");
+                dataToSend.Append("msg:" + messageCharacters[cmd].ToString() + ", comm1:" + GetIPAddress(new[] { udpIn[8], udpIn[9], udpIn[10], udpIn[11], udpIn[12], udpIn[13], udpIn[14], udpIn[15] }) + ", comm2:" + GetPortNo(new[] { udpIn[16], udpIn[17], udpIn[18], udpIn[19] }) + ", protocolType:" + this.protocolName + ", commMode:" + ConfigurationManager.AppSettings["CommunicationMode"] + ", ");
+                dataToSend.Append("lat:0, lon:0, okGPS:2, speed:0, heading:0, snsMask:0, isArmed:0, priority:9");
+                dataToSend.Append(", destinationIP:" + GetIPAddress(new[] { udpIn[20], udpIn[21], udpIn[22], udpIn[23], udpIn[24], udpIn[25], udpIn[26], udpIn[27] }));
+                dataToSend.Append(":");
+                dataToSend.Append(GetPortNo(new[] { udpIn[28], udpIn[29], udpIn[30], udpIn[31] }));
+                dataToSend.Append(", Param:IPReason=" + Convert.ToInt16(udpIn[32], 2) + ";Modem Signal Strength=" + Convert.ToUInt16(udpIn[33], 2));
+                log.Info("MSG_IN : " + dataToSend.ToString());
                 this.deviceMessagePriority = MessagePriority.VeryHigh;
             }
             catch (Exception ex)
             {
                 log.ErrorFormat("Error in parsing the IP Packet : {0}", ex.Message);
             }
-            finally
-            {
-            }
-            return errorPacket;
+            return dataToSend;
         }
 
         private string GetDeviceIDForCommandByte7(string deviceDigit1, string deviceDigit2, string deviceDigit3, string deviceDigit4, string deviceDigit5, string deviceDigit6)

@@ -85,17 +85,17 @@ namespace TP_DCL_Application
                 {
                     AddtoLogFile("Step 3 ---> ");
 
-                    string[] choutnConnectionIds = listConnectionId.ToString().Split(',');
+                    string[] userConnectionIds = listConnectionId.ToString().Split(',');
 
                     string[] grouptotalconnids = groupconnectionId.ToString().Split(',');
 
                     var hubContext = GlobalHost.ConnectionManager.GetHubContext<trinetra_HUB>();
 
-                    if (choutnConnectionIds.Length == grouptotalconnids.Length)
+                    if (userConnectionIds.Length == grouptotalconnids.Length)
                     {
-                        for (var i = 0; i < choutnConnectionIds.Length; i++)
+                        for (var i = 0; i < userConnectionIds.Length; i++)
                         {
-                            string connectionid = choutnConnectionIds[i].ToString();
+                            string connectionid = userConnectionIds[i].ToString();
 
                             if (!string.IsNullOrEmpty(connectionid))
                             {
@@ -112,9 +112,9 @@ namespace TP_DCL_Application
                     }
                     else
                     {
-                        for (var i = 0; i < choutnConnectionIds.Length; i++)
+                        for (var i = 0; i < userConnectionIds.Length; i++)
                         {
-                            string connectionid = choutnConnectionIds[i].ToString();
+                            string connectionid = userConnectionIds[i].ToString();
 
                             if (!string.IsNullOrEmpty(connectionid))
                             {
@@ -236,9 +236,9 @@ namespace TP_DCL_Application
                 }
                 else
                 {
-                    StreamWriter failed = File.CreateText(logfilepath);
-                    failed.WriteLine(DateTime.Now.ToString() + " : " + Message);
-                    failed.Close();
+                    StreamWriter writer = File.CreateText(logfilepath);
+                    writer.WriteLine(DateTime.Now.ToString() + " : " + Message);
+                    writer.Close();
                 }
             }
         }
