@@ -26,6 +26,7 @@ namespace TP_DCL_Application
         /// </summary>
         internal static void LogMessageInQueue(string parsedMessage, MessagePriority msgPriority, System.Net.IPEndPoint clientIP, ILog log)
         {
+            MessageProcessorClient client = null;
             try
             {
                 log.Info("PORT NO : " + clientIP.Port.ToString());
@@ -33,7 +34,7 @@ namespace TP_DCL_Application
                 log.Info("END POINT NAME : " + endPointName.ToString());
 
 
-                MessageProcessorClient client = new MessageProcessorClient(endPointName);
+                client = new MessageProcessorClient(endPointName);
 
                 // Throws if the "EnableDetailLog" key is absent, which happens before anything is
                 // sent.
@@ -67,20 +68,22 @@ namespace TP_DCL_Application
 
 
 
-                // Close is skipped when an exception is thrown, so the client is left unclosed on
-                // that path.
+                // On an exception the catch below closes the client.
                 client.Close();
                 client = null;
             }
             catch (Exception ex)
             {
                 log.Info("MESSAGE SENT EXCEPTION >> " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message));
+                if (client != null)
+                    client.Close();
                 // "throw ex" resets the stack trace to this line.
                 throw ex;
             }
         }
         internal static void LogMessageInQueue_tk(string parsedMessage, MessagePriority msgPriority, System.Net.IPEndPoint clientIP, ILog log)
         {
+            MessageProcessorClient client = null;
             try
             {
                 log.Info("PORT NO : " + clientIP.Port.ToString());
@@ -88,7 +91,7 @@ namespace TP_DCL_Application
                 log.Info("END POINT NAME : " + endPointName.ToString());
 
 
-                MessageProcessorClient client = new MessageProcessorClient(endPointName);
+                client = new MessageProcessorClient(endPointName);
 
                 if (ConfigurationManager.AppSettings["EnableDetailLog"].ToString() == "1")
                 {
@@ -122,6 +125,8 @@ namespace TP_DCL_Application
             catch (Exception ex)
             {
                 log.Info("MESSAGE SENT EXCEPTION >> " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message));
+                if (client != null)
+                    client.Close();
                 throw ex;
             }
         }
@@ -129,6 +134,7 @@ namespace TP_DCL_Application
 
         internal static void LogMessageInQueue_TP(string parsedMessage, MessagePriority msgPriority, System.Net.IPEndPoint clientIP, ILog log)
         {
+            MessageProcessorClient client = null;
             try
             {
                 log.Info("PORT NO : " + clientIP.Port.ToString());
@@ -136,7 +142,7 @@ namespace TP_DCL_Application
                 log.Info("END POINT NAME : " + endPointName.ToString());
 
 
-                MessageProcessorClient client = new MessageProcessorClient(endPointName);
+                client = new MessageProcessorClient(endPointName);
 
                 if (ConfigurationManager.AppSettings["EnableDetailLog"].ToString() == "1")
                 {
@@ -170,12 +176,15 @@ namespace TP_DCL_Application
             catch (Exception ex)
             {
                 log.Info("MESSAGE SENT EXCEPTION >> " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message));
+                if (client != null)
+                    client.Close();
                 throw ex;
             }
         }
 
         internal static void LogMessageInQueue_rt(string parsedMessage, MessagePriority msgPriority, System.Net.IPEndPoint clientIP, ILog log)
         {
+            MessageProcessorClient client = null;
             try
             {
                 log.Info("PORT NO : " + clientIP.Port.ToString());
@@ -183,7 +192,7 @@ namespace TP_DCL_Application
                 log.Info("END POINT NAME : " + endPointName.ToString());
 
 
-                MessageProcessorClient client = new MessageProcessorClient(endPointName);
+                client = new MessageProcessorClient(endPointName);
 
                 if (ConfigurationManager.AppSettings["EnableDetailLog"].ToString() == "1")
                 {
@@ -217,6 +226,8 @@ namespace TP_DCL_Application
             catch (Exception ex)
             {
                 log.Info("MESSAGE SENT EXCEPTION >> " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message));
+                if (client != null)
+                    client.Close();
                 throw ex;
             }
         }

@@ -394,6 +394,7 @@ namespace TP_DCL_Application
                 log.Error(ex.Message);
 
                 errorPacket = FrameInvalidDataMessage(packetMessage, "Reason:" + ex.Message, epSender);
+                log.Error(errorPacket);
                 
             }
         }
