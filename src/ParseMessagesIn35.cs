@@ -31,11 +31,6 @@ namespace TP_DCL_Application
         private IPEndPoint epSender;
         private long sequenceNo;
         /// <summary>
-        /// Maps the command byte to its message label. It is keyed by char, so a lookup with a char
-        /// value finds the entry; Add throws on a duplicate key, which would make the constructor
-        /// fail.
-        /// </summary>
-        /// <summary>
         /// One bit string per packet byte, in packet order. All byte offsets in the parsers index
         /// into this array.
         /// </summary>

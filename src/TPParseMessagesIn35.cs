@@ -1022,6 +1022,11 @@ namespace TP_DCL_Application
     /// </summary>
     public abstract class ParseMessagesBase
     {
+        /// <summary>
+        /// Maps the command byte to its message label. It is keyed by char, so a lookup with a char
+        /// value finds the entry; Add throws on a duplicate key, which would make the constructor
+        /// fail.
+        /// </summary>
         protected Hashtable messageCharacters = new Hashtable();
         protected Dictionary<string, string> dFlashParameters = new Dictionary<string, string>();
         protected log4net.ILog log;
