@@ -1014,7 +1014,7 @@ namespace TP_DCL_Application
         {
             return Convert.ToInt32(Encoding.ASCII.GetString(new byte[] { Convert.ToByte(portValues[0], 2), Convert.ToByte(portValues[1], 2), Convert.ToByte(portValues[2], 2), Convert.ToByte(portValues[3], 2) }), 16);
         }
-
+        #endregion
     }
 
     /// <summary>
@@ -1245,8 +1245,6 @@ namespace TP_DCL_Application
                 messageCharacters = null;
 
         }
-
-        #endregion
 
         protected string GetMobileNoForCommandByte7(string deviceDigit1, string deviceDigit2, string deviceDigit3, string deviceDigit4, string deviceDigit5, string deviceDigit6, string deviceDigit7, string deviceDigit8, string deviceDigit9, string deviceDigit10, string deviceDigit11, string deviceDigit12)
         {
